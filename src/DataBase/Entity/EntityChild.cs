@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class EntityChild : MonoBehaviour
+{
+	public Entity Parent;
+}
