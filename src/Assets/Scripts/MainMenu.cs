@@ -2249,7 +2249,7 @@ public class MainMenu : MonoBehaviour
 
         if (!startGame)
         {
-            if (curAction.Type != PromoActions.ActionType.COIN_PACKS || !GameData.ProcessEvent("ShowClover"))
+            if (curAction.Type != PromoActions.PromoActionType.Clover || !GameData.ProcessEvent("ShowClover"))
             {
                 return;
             }
@@ -2323,7 +2323,7 @@ public class MainMenu : MonoBehaviour
                 SetItemDescription(_StoreItems[i], _ItemsGrid.Find(i.ToString()));
             }
 
-            if (promoAction.Type == PromoActions.ActionType.COIN_PACKS)
+            if (promoAction.Type == PromoActions.PromoActionType.Clover)
             {
                 int storeSelectedItem = _SelectedItem;
                 if (storeSelectedItem != -1)
@@ -2366,7 +2366,7 @@ public class MainMenu : MonoBehaviour
             }
         }
 
-        if (UIStore != null && UIStore.activeInHierarchy && curAction != null && curAction.Type == PromoActions.ActionType.COIN_PACKS)
+        if (UIStore != null && UIStore.activeInHierarchy && curAction != null && curAction.Type == PromoActions.PromoActionType.Clover)
         {
             int badgesPackIndex = _StoreItems.FindIndex(i => i.Name == "Clover Badges Pack");
             if (badgesPackIndex != -1)

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DamageSystem;
+using Extensions;
 
 public class Player : Mobile
 {
@@ -504,7 +504,7 @@ public class Player : Mobile
 				CheckEnemySlowMotion();
 
 			if(attack == AttackType.Dash)
-				_RamDamage = new Damage(this, FullDamage, 0, true, AttackPower.Heavy, true);
+				_RamDamage = new DamageSystem.Damage(this, FullDamage, 0, true, AttackPower.Heavy, true);
 
 			if(attack == AttackType.Dodge)
 				Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Player"), LayerMask.NameToLayer("Creature"), true);
@@ -553,7 +553,7 @@ public class Player : Mobile
 		}
 	}
 	
-	public void Attacked(Damage damage)
+	public void Attacked(DamageSystem.Damage damage)
 	{
 		if(ComboActive)
 		{
@@ -658,7 +658,7 @@ public class Player : Mobile
 				_FinishCombo = true;
 				string aname = _CurrentCombo.GetAnimNameEnd(_IndexHitCur, this);
 				if(aname != null)
-					_Anim.PlayAnim(aname);
+					_Anim.PlayAnim(aname, true);
 				else
 					ComboFinish();
 			}
@@ -672,7 +672,7 @@ public class Player : Mobile
 					if(_MoveDir != Vector3.zero)
 						LookAtTarget(Position + _MoveDir, true);
 
-					_Anim.PlayAnim(_CurrentCombo.GetAnimName(_IndexHitCur, this));
+					_Anim.PlayAnim(_CurrentCombo.GetAnimName(_IndexHitCur, this), true);
 					if(_CurrentCombo.Attack != AttackType.Block && _CurrentCombo.Attack != AttackType.Charge)
 						CheckEnemySlowMotion();
 					
@@ -788,7 +788,7 @@ public class Player : Mobile
 		_State = MobileState.None;
 		Health = _MaxHealth;
 		_Anim.PlayAnimState(AnimState.Idle);
-		DamageSystem.Instance.CreateDamage(this, 2000);//очистка разрушимых объектов
+		DamageSystem.Instance.CreateDamage(this, 2000, true, 1f, AttackPower.Heavy, false, null);//очистка разрушимых объектов
 		LevelUpEffect();
 	}
 	
@@ -847,5 +847,5 @@ public class Player : Mobile
 	bool _FinishCombo;
 	float[] _SkillColldowns = new float[System.Enum.GetNames(typeof(AttackType)).Length];
 
-	Damage _RamDamage;
+	DamageSystem.Damage _RamDamage;
 }

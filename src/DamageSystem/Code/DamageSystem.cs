@@ -104,7 +104,7 @@ public class DamageSystem : MonoBehaviour
                         List<Item> itemsFromTutorial = null;
                         if (Tutorial.Active)
                         {
-                            itemsFromTutorial = (List<Item>)Tutorial.SendMessage(TutorialMessage.BarrelDestroy);
+                            itemsFromTutorial = (List<Item>)Tutorial.SendMessage(TutorialMessage.BarrelDestroyed);
                         }
                         if (!Tutorial.Active && curLocationDifficulty == 1 && floorNumber == 2 && !GameData.CheckEvent("BarrelRare")
                             && !RoundManager.Instance.CompleteEvents.Contains("BarrelRare"))
@@ -125,14 +125,14 @@ public class DamageSystem : MonoBehaviour
                                     drops = itemsFromTutorial;
                                 }
                                 else if (isGivedGuaranteedDrop) {
-									drops = Item.GetLootItems(true);
+									drops = Item.GetLootItems(true, false);
                                 }
                                 else
                                 {
                                     if (roll <= 0.005f && ((curLocationDifficulty < 2) || isBossFloor))
                                         drops = Item.GetLootItems(false, true);
                                     else if (roll <= 0.025f && ((curLocationDifficulty < 2) || isBossFloor))
-                                        drops = Item.GetLootItems(true);
+                                        drops = Item.GetLootItems(true, false);
                                     else if (roll <= 0.075f)
                                         Bonus.AddBonus(Bonus.Reward.Health, barrel.transform.position, 1, "Barrel");
                                     else if (roll <= 0.125f)
@@ -141,7 +141,7 @@ public class DamageSystem : MonoBehaviour
                                     else if (roll <= 0.145f)
                                         Bonus.AddBonus(Bonus.Reward.Ingot, barrel.transform.position, 1, "Barrel");
                                     else if (roll <= 0.475)
-                                        drops = Item.GetLootItems();
+                                        drops = Item.GetLootItems(false, false);
                                 }
                                 if (drops != null)
                                 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
-using JsonFx.Json;
-using iPhone.Native;
 
 public class Item
 {
@@ -454,7 +452,7 @@ public class Item
         foreach (Item item in Prototypes)
         {
             if (item.Type == "Weapon" || item.Type == "Armor" || FindInventoryItem(item.Name) != null) continue;
-            if (item.Name == NameCloverBadgesPack && (PromoActions.Instance.CurPromoAction == null || PromoActions.Instance.CurPromoAction.Type != PromoActions.Type.CloverBadges))  continue;
+            if (item.Name == NameCloverBadgesPack && (PromoActions.Instance.CurPromoAction == null || PromoActions.Instance.CurPromoAction.Type != PromoActions.PromoActionType.Clover))  continue;
             if (item.ConnectionRequired && Application.internetReachability == NetworkReachability.NotReachable) continue;
             storeItems.Add(CloneItem(item));
         }

@@ -1,0 +1,111 @@
+// The assets the scripts load with Resources.Load: the loading screen, the player and its models, items, effects, sounds (blank art).
+using UnityEngine;
+using static Host.Build;
+
+namespace Host
+{
+    public static class Prefabs
+    {
+        private static readonly string[] _PlayerClips =
+        {
+            "idle", "run", "death", "armory", "on_hit", "on_hit2", "on_hit3",
+            "attack0", "attack0_end", "attack0_1", "attack0_1_end", "attack0_1_2", "attack0_1_2_end", "attack_fury",
+            "block_start", "block_idle", "block_end", "block_parry", "block_hit", "block_break",
+            "charge_start", "charge_idle", "charge_attack", "dodge",
+        };
+
+        private static readonly string[] _Armor =
+        {
+            "Armor_BarbarianHelmet", "Armor_BarbarianPauldrons", "Armor_BarbarianBracers", "Armor_BarbarianTassets",
+            "Armor_KnightHelmet", "Armor_KnightPauldrons", "Armor_KnightBracers", "Armor_KnightTassets",
+        };
+
+        private static readonly string[] _Weapons =
+        {
+            "SimpleSword", "IronMace", "FlameSword_Fire", "KnightSword", "ThunderAxe_TS", "WarHammer", "DragonSword",
+        };
+
+        private static readonly string[] _Sounds = { "music", "click", "upgrade_ok", "upgrade_failed", "drink" };
+
+        public static void Register()
+        {
+            Menu.LoadingNodes(Engine.CreatePrefab("Loading/Loading"));
+            Texture("Loading/SplashInitial_1136x640", 1136, 640);
+            Texture("Loading/SplashInitial_960x640", 960, 640);
+            Texture("Loading/SplashInitial", 1024, 768);
+            Texture("Loading/Splash", 1136, 640);
+            foreach (string type in System.Enum.GetNames(typeof(PromoActions.PromoActionType)))
+            {
+                Texture("PromoActions/" + type, 512, 256);
+            }
+
+            GameObject player = Engine.CreatePrefab("Characters/Player");
+            CharacterController controller = player.AddComponent<CharacterController>();
+            controller.center = new Vector3(0f, 1f, 0f);
+            SoundSystem sound = player.AddComponent<SoundSystem>();
+            sound.WeaponNative = Clips("Sound/weapon_native", 9);
+            sound.OnHitVoice = Clips("Sound/on_hit_voice", 8);
+            sound.DeathVoice = Clips("Sound/death_voice", 1);
+            player.AddComponent<Player>();
+            player.AddComponent<DieManager>();
+            Character("HumanFemale");
+            Character("HumanMale");
+
+            foreach (string weapon in _Weapons)
+            {
+                Node(Model("Weapons/" + weapon), "AttackPoint01", 0f, 0.8f, 0f);
+            }
+            Engine.CreatePrefab("Effects/ShadowProjector");
+            Engine.CreatePrefab("Effects/ButtonGlow");
+            GameObject shade = Engine.CreatePrefab("Effects/TutorialShade");
+            Picture(shade, "BlackQuad");
+            Label(shade, "Text");
+            Node(shade, "Menu").AddComponent<TweenScale>();
+            foreach (string name in _Sounds)
+            {
+                Engine.RegisterResource("Sound/" + name, Clips("Sound/" + name, 1)[0]);
+            }
+        }
+
+        // A character model (nodes the scripts look up, armour pieces, an Animation with the clips) and its root-motion twin.
+        private static void Character(string name)
+        {
+            GameObject model = Engine.CreatePrefab("Characters/Models/" + name);
+            Node(model, "Body").AddComponent<SkinnedMeshRenderer>();
+            Nodes(model, "WeaponRight", "WeaponLeft", "Shadow", "Dummy Shadow L", "Dummy Shadow R");
+            Node(model, "LifeBar", 0f, 2f, 0f);
+            Node(model, "CameraPoint", 0f, 1.5f, 0f);
+            foreach (string armor in _Armor)
+            {
+                Node(model, armor).AddComponent<MeshRenderer>();
+            }
+            GameObject position = Engine.CreatePrefab("Characters/Models/" + name + "_Position");
+            foreach (GameObject go in new[] { model, position })
+            {
+                Animation animation = go.AddComponent<Animation>();
+                foreach (string clip in _PlayerClips)
+                {
+                    Engine.AddClip(animation, clip, 1f);
+                }
+            }
+        }
+
+        private static void Texture(string path, int width, int height)
+        {
+            Texture2D texture = new Texture2D(width, height);
+            texture.name = System.IO.Path.GetFileName(path);
+            Engine.RegisterResource(path, texture);
+        }
+
+        private static AudioClip[] Clips(string name, int count)
+        {
+            AudioClip[] clips = new AudioClip[count];
+            for (int i = 0; i < count; i++)
+            {
+                clips[i] = new AudioClip();
+                clips[i].name = System.IO.Path.GetFileName(name) + (count > 1 ? i.ToString() : string.Empty);
+            }
+            return clips;
+        }
+    }
+}

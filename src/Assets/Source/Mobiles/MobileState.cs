@@ -1,0 +1,15 @@
+public enum MobileState
+{
+    None,
+    Spawn,
+    Move,
+    Attack,
+    Hit,
+    Death,
+}
+
+public enum MobileType
+{
+    Player,
+    Creature,
+}

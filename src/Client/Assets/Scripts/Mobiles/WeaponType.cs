@@ -1,0 +1,9 @@
+public enum WeaponType
+{
+    None,
+    Sword,
+    Hammer,
+    Mace,
+    Staff,
+    Gun,
+}

@@ -1,0 +1,130 @@
+// Stand-in for Unity's PlayerPrefs (UnityEngine): typed values kept in Engine.PrefsFolder/prefs.txt, one escaped key=value a line.
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+    public static class PlayerPrefs
+    {
+        private static Dictionary<string, string> _Values;
+        private static string _LoadedFrom;
+
+        private static string FilePath
+        {
+            get { return Path.Combine(Engine.PrefsFolder ?? Directory.GetCurrentDirectory(), "prefs.txt"); }
+        }
+
+        private static Dictionary<string, string> Values
+        {
+            get
+            {
+                string path = FilePath;
+                if (_Values == null || _LoadedFrom != path)
+                {
+                    _Values = new Dictionary<string, string>();
+                    _LoadedFrom = path;
+                    if (File.Exists(path))
+                    {
+                        foreach (string line in File.ReadAllLines(path))
+                        {
+                            int eq = line.IndexOf('=');
+                            if (eq > 0)
+                            {
+                                _Values[Unescape(line.Substring(0, eq))] = Unescape(line.Substring(eq + 1));
+                            }
+                        }
+                    }
+                }
+                return _Values;
+            }
+        }
+
+        private static string Escape(string s)
+        {
+            return s.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r").Replace("=", "\\e");
+        }
+
+        private static string Unescape(string s)
+        {
+            var sb = new StringBuilder();
+            for (int i = 0; i < s.Length; i++)
+            {
+                if (s[i] == '\\' && i + 1 < s.Length)
+                {
+                    char c = s[++i];
+                    sb.Append(c == 'n' ? '\n' : c == 'r' ? '\r' : c == 'e' ? '=' : c);
+                }
+                else
+                {
+                    sb.Append(s[i]);
+                }
+            }
+            return sb.ToString();
+        }
+
+        private static void Set(string key, string typed)
+        {
+            Values[key] = typed;
+            Save();
+        }
+
+        private static string Get(string key, char type)
+        {
+            string v;
+            return Values.TryGetValue(key, out v) && v.Length > 1 && v[0] == type ? v.Substring(2) : null;
+        }
+
+        public static void SetInt(string key, int value) { Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture)); }
+        public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString("R", CultureInfo.InvariantCulture)); }
+        public static void SetString(string key, string value) { Set(key, "s:" + value); }
+
+        public static int GetInt(string key, int defaultValue = 0)
+        {
+            string v = Get(key, 'i');
+            return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture);
+        }
+
+        public static float GetFloat(string key, float defaultValue = 0f)
+        {
+            string v = Get(key, 'f');
+            return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
+        }
+
+        public static string GetString(string key, string defaultValue = "")
+        {
+            return Get(key, 's') ?? defaultValue;
+        }
+
+        public static bool HasKey(string key)
+        {
+            return Values.ContainsKey(key);
+        }
+
+        public static void DeleteKey(string key)
+        {
+            if (Values.Remove(key))
+            {
+                Save();
+            }
+        }
+
+        public static void DeleteAll()
+        {
+            Values.Clear();
+            Save();
+        }
+
+        public static void Save()
+        {
+            var lines = new List<string>();
+            foreach (var pair in Values)
+            {
+                lines.Add(Escape(pair.Key) + "=" + Escape(pair.Value));
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            File.WriteAllLines(FilePath, lines);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+// Runs the host (the game's start) as its own process with a command script, and returns what it printed.
+using System;
+using System.Diagnostics;
+using System.IO;
+
+public static class HostRun
+{
+    public static string NewPrefs()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "hostprefs-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    public static string Play(string prefs, string commands, int seed = 1)
+    {
+        string script = Path.GetTempFileName();
+        File.WriteAllText(script, commands.Replace("; ", "\n") + "\nquit\n");
+        ProcessStartInfo start = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            WorkingDirectory = AppContext.BaseDirectory,
+        };
+        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--prefs", prefs, "--seed", seed.ToString(), script })
+        {
+            start.ArgumentList.Add(arg);
+        }
+        using Process process = Process.Start(start);
+        System.Threading.Tasks.Task<string> errors = process.StandardError.ReadToEndAsync();
+        string output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        File.Delete(script);
+        return output + errors.Result;
+    }
+}
