@@ -2,9 +2,18 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 public static class HostRun
 {
+    // The repository's root: the host is started there, so the game finds src/Assets/Resources.
+    public static readonly string Root = Path.GetFullPath(Path.Combine(Here(), ".."));
+
+    private static string Here([CallerFilePath] string file = null)
+    {
+        return Path.GetDirectoryName(file);
+    }
+
     public static string NewPrefs()
     {
         string folder = Path.Combine(Path.GetTempPath(), "hostprefs-" + Guid.NewGuid().ToString("N"));
@@ -20,7 +29,7 @@ public static class HostRun
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-            WorkingDirectory = AppContext.BaseDirectory,
+            WorkingDirectory = Root,
         };
         foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--prefs", prefs, "--seed", seed.ToString(), script })
         {
