@@ -58,6 +58,15 @@ namespace Host
             }
         }
 
+        // Sprites that show a state (locks, marks, toggles): their art named after their node, so `screen` shows them.
+        public static void Marks(GameObject parent, params string[] names)
+        {
+            foreach (string name in names)
+            {
+                Picture(parent, name).spriteName = name;
+            }
+        }
+
         // A tappable NGUI sprite: collider and GUIEvent sending the handler to Receiver; named after the handler without "On" unless given a name.
         public static GameObject Button(GameObject parent, string handler, string name = null)
         {

@@ -80,11 +80,12 @@ namespace Host
             foreach (string key in _Locations)
             {
                 GameObject location = Node(p, key);
-                Nodes(location, key + "_Lock", key + "_Bonus", key + "_BonusText");
+                Marks(location, key + "_Lock");
+                Nodes(location, key + "_Bonus", key + "_BonusText");
                 Button(location, "OnLocationsChoose", key + "_Active");
                 for (int i = 1; i <= 3; i++)
                 {
-                    Nodes(location, key + "_Star_" + i, key + "_Star_" + i + "_Disabled");
+                    Marks(location, key + "_Star_" + i, key + "_Star_" + i + "_Disabled");
                 }
             }
             Button(p, "OnLocationsBack");
@@ -97,10 +98,10 @@ namespace Host
             GameObject floors = Node(p, "Floors");
             floors.AddComponent<UIGrid>();
             GameObject floor = Node(floors, "Floor");
-            Pictures(floor, "Floor_Locked", "Floor_New", "Floor_Boss");
+            Marks(floor, "Floor_Locked", "Floor_New", "Floor_Boss");
             Button(floor, "OnFloorsChoose", "Floor_Unlocked");
             Label(floor, "Floor_Number");
-            Nodes(Node(floor, "Floor_Rating"), "Rating_Star_1", "Rating_Star_2", "Rating_Star_3");
+            Marks(Node(floor, "Floor_Rating"), "Rating_Star_1", "Rating_Star_2", "Rating_Star_3");
             Button(p, "OnFloorsNormal", "Normal_Background");
             Button(p, "OnFloorsHard", "Hard_Background");
             Button(p, "OnFloorsHell", "Hell_Background");
@@ -147,15 +148,16 @@ namespace Host
             GameObject cost = Node(node, "Item_Cost");
             Label(cost, "Item_Cost_Value");
             Pictures(cost, "Item_Cost_Coins", "Item_Cost_Badges");
-            Pictures(node, "Item_Owned", "Item_Equipped", "Item_Limited");
+            Marks(node, "Item_Owned", "Item_Equipped", "Item_Limited");
             GameObject locked = Node(node, "Item_Locked");
-            Nodes(locked, "Item_Locked_Lock", "Item_Locked_Line");
+            Marks(locked, "Item_Locked_Lock");
+            Nodes(locked, "Item_Locked_Line");
             Label(locked, "Item_Locked_Text");
             Label(node, full ? "Item_DescriptionFull" : "Item_Description");
             if (slot)
             {
                 Button(Node(node, "Item_Info"), "OnItemInfo", "Item_Info_Background");
-                Picture(node, "Item_Selected");
+                Marks(node, "Item_Selected");
             }
         }
 
@@ -167,7 +169,7 @@ namespace Host
             Picture(Node(info, "Info_Item"), "Info_Item");
             Labels(info, "Info_UpgradeValue", "Info_CrystalsCost", "Info_Value", "Info_ResultText");
             Label(info, "Info_CrystalsCount").gameObject.AddComponent<TweenScale>();
-            Pictures(info, "Info_Damage", "Info_Defence");
+            Marks(info, "Info_Damage", "Info_Defence");
             Pictures(p, "Smith_1", "Smith_2", "Smith_3");
             UpgradeSlots(p, "Upgrade");
             foreach (string money in new[] { "Coins", "Badges" })
@@ -198,11 +200,12 @@ namespace Host
                 {
                     string prefix = "Skills_" + skill + i;
                     GameObject icon = Node(skills, prefix);
-                    Pictures(icon, prefix + "_Selected", prefix + "_Active", prefix + "_Locked", prefix + "_Unlocked");
+                    Marks(icon, prefix + "_Selected", prefix + "_Active", prefix + "_Unlocked");
+                    Picture(icon, prefix + "_Locked");
                     Button(icon, "OnSkillsSelected");
                     if (i >= 2)
                     {
-                        Picture(levels, "Skills_Level_" + skill + i + "Value");
+                        Marks(levels, "Skills_Level_" + skill + i + "Value");
                     }
                 }
             }
@@ -215,7 +218,8 @@ namespace Host
             GameObject p = Node(anchor, "UIQuests");
             GameObject quest = Button(Node(p, "QuestsGrid"), "OnQuestsTakeReward", "Quest");
             Labels(quest, "Quest_DescriptionText", "Quest_ProgressText", "Quest_RewardText");
-            Pictures(quest, "Quest_DescriptionComplete", "Quest_Complete", "Quest_Reward", "Quest_RewardComplete");
+            Picture(quest, "Quest_DescriptionComplete");
+            Marks(quest, "Quest_Complete", "Quest_Reward", "Quest_RewardComplete");
             Button(p, "OnQuestsBack");
             return p;
         }
@@ -225,7 +229,7 @@ namespace Host
             GameObject p = Node(anchor, "UISettings");
             foreach (string setting in new[] { "Music", "Sound", "Notification" })
             {
-                Pictures(Button(p, "OnSettings" + setting), setting + "_On", setting + "_Off");
+                Marks(Button(p, "OnSettings" + setting), setting + "_On", setting + "_Off");
             }
             Button(p, "OnSettingsFeedback");
             Button(p, "OnSettingsBack");
@@ -263,7 +267,7 @@ namespace Host
             GameObject p = Node(anchor, "UIAskMenu");
             Label(p, "Info_Text");
             GameObject cost = Node(p, "Cost");
-            Pictures(cost, "Cost_Coins", "Cost_Badges");
+            Marks(cost, "Cost_Coins", "Cost_Badges");
             Label(cost, "Cost_Value");
             Button(p, "OnAskMenuYes");
             Button(p, "OnAskMenuNo");
@@ -291,7 +295,8 @@ namespace Host
             Label(coins, "DisassembleCoins_Count");
             Button(coins, "OnDisassembleDo", "DisassembleCoins_Background");
             Pictures(Node(p, "Anim"), "Anim_1", "Anim_2");
-            Pictures(p, "Info_Image", "Info_Damage", "Info_Defence");
+            Picture(p, "Info_Image");
+            Marks(p, "Info_Damage", "Info_Defence");
             UpgradeSlots(p, "Upgrade");
             Labels(p, "Info_Value", "Info_ResultText");
             Button(p, "OnDisassembleBack");

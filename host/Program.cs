@@ -29,6 +29,7 @@ namespace Host
             }
             Prefabs.Register();
             Menu.Register();
+            Samples.Register();
             Engine.LoadLevel(scene);
             Run(file != null ? new StreamReader(file) : Console.In);
             return 0;
@@ -122,6 +123,14 @@ namespace Host
                 {
                     Console.WriteLine("fill " + go.name + ": " + sprite.fillAmount.ToString("0.##"));
                 }
+                // A picture (a sprite's or texture's art: a lock, a toggle, a mark) and each drawn part of an object.
+                UITexture texture = go.GetComponent<UITexture>();
+                string picture = sprite != null && sprite.enabled ? sprite.spriteName : texture != null && texture.enabled && texture.mainTexture != null ? texture.mainTexture.name : string.Empty;
+                Renderer part = go.GetComponent<Renderer>();
+                if (go.transform.parent != null && (picture.Length > 0 || part != null && part.enabled))
+                {
+                    Console.WriteLine("shown " + go.transform.parent.name + "/" + go.name + (picture.Length > 0 && picture != go.name ? ": " + picture : string.Empty));
+                }
             }
             foreach (string text in Engine.GuiTexts)
             {
@@ -132,7 +141,9 @@ namespace Host
                 if (go.GetComponentsInChildren<Renderer>().Any(r => r.enabled))
                 {
                     Vector3 p = go.transform.position;
-                    Console.WriteLine(string.Format("object {0} at ({1:0.0}, {2:0.0}, {3:0.0})", go.name, p.x, p.y, p.z));
+                    Vector3 r = go.transform.eulerAngles;
+                    string turned = r == Vector3.zero ? string.Empty : string.Format(" turned ({0:0.0}, {1:0.0}, {2:0.0})", r.x, r.y, r.z);
+                    Console.WriteLine(string.Format("object {0} at ({1:0.0}, {2:0.0}, {3:0.0}){4}", go.name, p.x, p.y, p.z, turned));
                 }
             }
         }

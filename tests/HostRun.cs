@@ -21,7 +21,7 @@ public static class HostRun
         return folder;
     }
 
-    public static string Play(string prefs, string commands, int seed = 1)
+    public static string Play(string prefs, string commands, int seed = 1, string scene = null)
     {
         string script = Path.GetTempFileName();
         File.WriteAllText(script, commands.Replace("; ", "\n") + "\nquit\n");
@@ -34,6 +34,11 @@ public static class HostRun
         foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--prefs", prefs, "--seed", seed.ToString(), script })
         {
             start.ArgumentList.Add(arg);
+        }
+        if (scene != null)
+        {
+            start.ArgumentList.Add("--scene");
+            start.ArgumentList.Add(scene);
         }
         using Process process = Process.Start(start);
         System.Threading.Tasks.Task<string> errors = process.StandardError.ReadToEndAsync();

@@ -61,6 +61,10 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             Object asset = Load(path);
+            if (asset is GameObject go && typeof(Component).IsAssignableFrom(systemTypeInstance))
+            {
+                asset = go.GetComponent(systemTypeInstance);
+            }
             return systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
         }
 

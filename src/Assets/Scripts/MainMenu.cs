@@ -1632,7 +1632,7 @@ public class MainMenu : MonoBehaviour
 
         Utils.FindNode(UIUpgrade.transform, "UpgradeCoins").gameObject.SetActive(!fullUpgrade);
         Utils.FindNode(UIUpgrade.transform, "UpgradeBadges").gameObject.SetActive(!fullUpgrade);
-        Utils.FindNode(UIUpgrade.transform, "IngotBuy").gameObject.SetActive(!fullUpgrade);
+        Utils.FindNode(UIUpgrade.transform, "IngotBuy").gameObject.SetActive(!fullUpgrade && needQuickUpgrade);
     }
 
     private void OnUpgradeBack()

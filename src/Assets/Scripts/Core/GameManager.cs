@@ -37,6 +37,7 @@ public class GameManager : MonoBehaviour
     // 1 is the new balance of experience.
     public int BalanceType = 1;
 
+    private bool _DataInitialized;
     private Dictionary<string, LocationInfo> _Locations = new Dictionary<string, LocationInfo>();
 
     public static GameManager Instance
@@ -77,6 +78,25 @@ public class GameManager : MonoBehaviour
         }
 
         gameObject.AddComponent<DataParser>();
+        // On the first start GameData makes this manager while it sets itself up (Version is set last);
+        // the inventory is then read once it is done, at Start.
+        if (GameData.Version == GameData.RealVersion)
+        {
+            InitializeData();
+        }
+    }
+
+    private void Start()
+    {
+        if (!_DataInitialized)
+        {
+            InitializeData();
+        }
+    }
+
+    private void InitializeData()
+    {
+        _DataInitialized = true;
         GameData.Initialize();
     }
 
