@@ -72,7 +72,9 @@ namespace Host
         {
             GameObject model = Engine.CreatePrefab("Characters/Models/" + name);
             Node(model, "Body").AddComponent<SkinnedMeshRenderer>();
-            Nodes(model, "WeaponRight", "WeaponLeft", "Shadow", "Dummy Shadow L", "Dummy Shadow R");
+            // The blank character has no arm to swing the weapon out: it holds it in front, within a creature's reach.
+            Node(model, "WeaponRight", 0.3f, 0.2f, 0.6f);
+            Nodes(model, "WeaponLeft", "Shadow", "Dummy Shadow L", "Dummy Shadow R");
             Node(model, "LifeBar", 0f, 2f, 0f);
             Node(model, "CameraPoint", 0f, 1.5f, 0f);
             foreach (string armor in _Armor)

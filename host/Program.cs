@@ -29,6 +29,7 @@ namespace Host
             }
             Prefabs.Register();
             Menu.Register();
+            Level.Register();
             Samples.Register();
             Engine.LoadLevel(scene);
             Run(file != null ? new StreamReader(file) : Console.In);
