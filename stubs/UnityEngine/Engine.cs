@@ -11,7 +11,6 @@ namespace UnityEngine
         public const float FrameStep = 1f / 30f;
         public static string ResourcesFolder = FindResources();
         public static string PrefsFolder = Directory.GetCurrentDirectory();
-        public static readonly List<string> Log = new List<string>();
         public static Action<string> DefaultScene;
         public static readonly List<string> GuiTexts = new List<string>();
 
