@@ -68,6 +68,7 @@ namespace Host
             go.AddComponent<Animator>().DefDescr.AttackNames[0] = attack;
             Creature creature = go.AddComponent<Creature>();
             creature.AttackDistance = attackDistance;
+            go.AddComponent<NetworkView>().observed = creature;
             go.AddComponent<DieManager>();
 
             GameObject model = Engine.CreatePrefab("Creatures/Models/" + kind);

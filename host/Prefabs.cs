@@ -46,7 +46,7 @@ namespace Host
             sound.WeaponNative = Clips("Sound/weapon_native", 9);
             sound.OnHitVoice = Clips("Sound/on_hit_voice", 8);
             sound.DeathVoice = Clips("Sound/death_voice", 1);
-            player.AddComponent<Player>();
+            player.AddComponent<NetworkView>().observed = player.AddComponent<Player>();
             player.AddComponent<DieManager>();
             Character("HumanFemale");
             Character("HumanMale");

@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy networking (UnityEngine): a server on this machine only; RPCs run locally, state is serialized into a write-only BitStream.
+// Stand-in for Unity's legacy networking (UnityEngine): a server on this machine only; RPCs run locally, state is serialized into a write-only BitStream; each Instantiate, Destroy, RPC and a view's first serialization is logged.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -64,7 +64,7 @@ namespace UnityEngine
 
     public class BitStream
     {
-        private readonly List<object> _Written = new List<object>();
+        internal readonly List<object> _Written = new List<object>();
 
         public bool isWriting { get { return true; } }
         public bool isReading { get { return false; } }
@@ -82,6 +82,7 @@ namespace UnityEngine
     public class NetworkView : Behaviour
     {
         private static int _LastId;
+        [NonSerialized] internal bool _Serialized;
         public Component observed;
         public NetworkStateSynchronization stateSynchronization = NetworkStateSynchronization.ReliableDeltaCompressed;
         public int group;
@@ -112,6 +113,7 @@ namespace UnityEngine
 
         public void RPC(string name, RPCMode mode, params object[] args)
         {
+            Debug.Log("Network: RPC " + name + " " + mode + " on " + gameObject.name);
             if (mode == RPCMode.Others || mode == RPCMode.OthersBuffered)
             {
                 return;
@@ -157,9 +159,7 @@ namespace UnityEngine
     {
         private static NetworkPeerType _PeerType = NetworkPeerType.Disconnected;
 
-        public static NetworkPeerType peerType { get { return _PeerType; } }
         public static bool isServer { get { return _PeerType == NetworkPeerType.Server; } }
-        public static double time { get { return Time.realtimeSinceStartup; } }
 
         public static NetworkConnectionError InitializeServer(int connections, int listenPort, bool useNat)
         {
@@ -169,6 +169,7 @@ namespace UnityEngine
 
         public static Object Instantiate(Object prefab, Vector3 position, Quaternion rotation, int group)
         {
+            Debug.Log("Network: Instantiate " + prefab.name);
             Object copy = Object.Instantiate(prefab, position, rotation);
             GameObject go = copy as GameObject ?? ((Component)copy).gameObject;
             foreach (NetworkView view in go.GetComponentsInChildren<NetworkView>(true))
@@ -180,16 +181,8 @@ namespace UnityEngine
 
         public static void Destroy(GameObject gameObject)
         {
+            Debug.Log("Network: Destroy " + gameObject.name);
             Object.Destroy(gameObject);
-        }
-
-        public static void Destroy(NetworkViewID viewID)
-        {
-            NetworkView view = NetworkView.Find(viewID);
-            if (view != null)
-            {
-                Object.Destroy(view.gameObject);
-            }
         }
 
         internal static void SerializeViews()
@@ -208,7 +201,13 @@ namespace UnityEngine
                     var info = new NetworkMessageInfo { timestamp = Time.realtimeSinceStartup, networkView = view };
                     try
                     {
-                        m.Invoke(observed, new object[] { new BitStream(), info });
+                        var stream = new BitStream();
+                        m.Invoke(observed, new object[] { stream, info });
+                        if (!view._Serialized)
+                        {
+                            view._Serialized = true;
+                            Debug.Log("Network: OnSerializeNetworkView " + observed.name + " wrote " + stream._Written.Count + " values");
+                        }
                     }
                     catch (TargetInvocationException e)
                     {
