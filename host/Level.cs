@@ -96,7 +96,7 @@ namespace Host
             return door;
         }
 
-        private static GameObject Activator(string name, float z, Door close, Door open, params GameObject[] spawns)
+        public static GameObject Activator(string name, float z, Door close, Door open, params GameObject[] spawns)
         {
             GameObject go = Node(null, name, 0f, 1f, z);
             go.AddComponent<BoxCollider>().size = new Vector3(20f, 2f, 2f);
@@ -111,7 +111,7 @@ namespace Host
         }
 
         // A spawn point of the wave; the default kind (Womb) is left for SpawnPoint to load.
-        private static GameObject Spawn(int wave, string kind, float x, float z)
+        public static GameObject Spawn(int wave, string kind, float x, float z)
         {
             GameObject go = Node(null, "SpawnPoint" + kind, x, 0f, z);
             SpawnPoint point = go.AddComponent<SpawnPoint>();
@@ -180,8 +180,8 @@ namespace Host
 
             GameObject pause = Node(gui, "PausePanel");
             Button(pause, "OnResume");
-            Pictures(Button(pause, "OnMusic"), "Music_TextOn", "Music_TextOff");
-            Pictures(Button(pause, "OnSound"), "Sound_TextOn", "Sound_TextOff");
+            Marks(Button(pause, "OnMusic"), "Music_TextOn", "Music_TextOff");
+            Marks(Button(pause, "OnSound"), "Sound_TextOn", "Sound_TextOff");
             Button(pause, "OnMainMenu");
 
             GameObject buy = Node(gui, "BuyPanel");

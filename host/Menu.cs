@@ -12,7 +12,7 @@ namespace Host
         {
             Engine.RegisterScene("Loading", () => LoadingNodes(Node(null, "Loading")));
             Engine.RegisterScene("MainMenu", MainMenuScene);
-            Engine.RegisterScene("Tutorial", () => { });
+            Engine.RegisterScene("Tutorial", TutorialScene.Build);
         }
 
         // The Loading object: the splash, and the panel with the progress bar.
@@ -108,7 +108,7 @@ namespace Host
             Label(p, "ModeInfo_Text");
             ItemNodes(Node(p, "Recommended_Item"), false, false);
             Button(p, "OnFloorBuyItem", "Recommended_Buy");
-            Nodes(p, "Store_NewItems");
+            Marks(p, "Store_NewItems");
             Button(p, "OnFloorsStore", "Store");
             Button(p, "OnFloorsSkills", "Skills");
             Button(p, "OnFloorsBack", "Back");

@@ -955,6 +955,7 @@ public class GUIGame : MonoBehaviour
             Tutorial.Finish();
         }
         RoundManager.Instance.FailLevel();
+        Utils.SetTimeScale(_TimeScaleBeforePause);
         GameManager.Instance.StartMainMenu();
     }
 
