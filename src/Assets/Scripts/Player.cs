@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using static DamageSystem;
 using Extensions;
 
 public class Player : Mobile
@@ -504,7 +505,7 @@ public class Player : Mobile
 				CheckEnemySlowMotion();
 
 			if(attack == AttackType.Dash)
-				_RamDamage = new DamageSystem.Damage(this, FullDamage, 0, true, AttackPower.Heavy, true);
+				_RamDamage = new Damage(this, FullDamage, 0, true, AttackPower.Heavy, true);
 
 			if(attack == AttackType.Dodge)
 				Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Player"), LayerMask.NameToLayer("Creature"), true);
@@ -553,7 +554,7 @@ public class Player : Mobile
 		}
 	}
 	
-	public void Attacked(DamageSystem.Damage damage)
+	public void Attacked(Damage damage)
 	{
 		if(ComboActive)
 		{
@@ -847,5 +848,5 @@ public class Player : Mobile
 	bool _FinishCombo;
 	float[] _SkillColldowns = new float[System.Enum.GetNames(typeof(AttackType)).Length];
 
-	DamageSystem.Damage _RamDamage;
+	Damage _RamDamage;
 }
