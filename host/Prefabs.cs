@@ -6,12 +6,13 @@ namespace Host
 {
     public static class Prefabs
     {
+        // The player's clips and their lengths in frames (30 a second), as the data's hit frames imply.
         private static readonly string[] _PlayerClips =
         {
-            "idle", "run", "death", "armory", "on_hit", "on_hit2", "on_hit3",
-            "attack0", "attack0_end", "attack0_1", "attack0_1_end", "attack0_1_2", "attack0_1_2_end", "attack_fury",
-            "block_start", "block_idle", "block_end", "block_parry", "block_hit", "block_break",
-            "charge_start", "charge_idle", "charge_attack", "dodge",
+            "idle 30", "run 20", "death 45", "armory 60", "on_hit 15", "on_hit2 20", "on_hit3 30",
+            "attack0 15", "attack0_end 10", "attack0_1 15", "attack0_1_end 10", "attack0_1_2 20", "attack0_1_2_end 15", "attack_fury 20",
+            "block_start 6", "block_idle 30", "block_end 6", "block_parry 20", "block_hit 10", "block_break 20",
+            "charge_start 10", "charge_idle 30", "charge_attack 25", "dodge 20",
         };
 
         private static readonly string[] _Armor =
@@ -87,7 +88,8 @@ namespace Host
                 Animation animation = go.AddComponent<Animation>();
                 foreach (string clip in _PlayerClips)
                 {
-                    Engine.AddClip(animation, clip, 1f);
+                    string[] nameFrames = clip.Split(' ');
+                    Engine.AddClip(animation, nameFrames[0], int.Parse(nameFrames[1]) * Utils.AnimTimeFrame);
                 }
             }
         }

@@ -2,6 +2,8 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // The level's GUI and its end (jobs 20 to 24), played through the host from a new start: menu -> Play -> Dungeon -> floor 1.
+// Job 24 plays from a save made in-process, so: the "Engine" collection.
+[Collection("Engine")]
 public class LevelEndTests
 {
     private const string Enter = "wait 5; click AskMenuNo; click Menu_Play; wait 2; click Dungeon_Active; click 0/Floor_Unlocked; wait 4; ";
@@ -13,9 +15,9 @@ public class LevelEndTests
     // Block drains a little rage, then the rage potion.
     private const string Rage = "press BlockAttack; wait 1; release BlockAttack; wait 0.3; click UseRage; ";
 
-    private static string[] Screens(string commands)
+    private static string[] Screens(string commands, string prefs = null)
     {
-        string shown = HostRun.Play(HostRun.NewPrefs(), commands);
+        string shown = HostRun.Play(prefs ?? HostRun.NewPrefs(), commands);
         Assert.DoesNotContain("Error", shown);
         return shown.Split("scene: ");
     }
@@ -25,12 +27,25 @@ public class LevelEndTests
         return string.Concat(System.Linq.Enumerable.Repeat(commands, times));
     }
 
+    // The finger put down and moved by (dx, dy) on the screen, kept down: the player runs that way, and a strike faces it.
+    private static string Walk(int dx, int dy, string seconds)
+    {
+        return "touch 300 300; wait 0.1; touch " + (300 + dx) + " " + (300 + dy) + "; wait " + seconds + "; ";
+    }
+
+    private const string Strike = "press BaseAttack; wait 1; release BaseAttack; ";
+
+    private static string Strikes(int times)
+    {
+        return Repeat("wait 0.5; " + Strike, times);
+    }
+
     [Fact]
     public void PotionsAreDrunkThenPaidWithBadgesThenTheBuyPanelOpens()
     {
-        string[] s = Screens(Fight + "press BaseAttack; wait 12; release BaseAttack; click UseRage; screen; click UseHealth; wait 2; screen; "
-            + Rage + "screen; " + Repeat(Rage, 2) + "screen; " + Repeat(Rage, 5) + "screen; " + Rage + "screen");
-        Assert.Contains("fill Stats_PoolHealth: 0.72", s[1]);
+        string[] s = Screens(Fight + "press BaseAttack; wait 12; release BaseAttack; click UseRage; screen; click UseHealth; wait 0.5; screen; "
+            + Rage + "screen; " + Repeat(Rage, 2) + "screen; " + Repeat(Rage, 6) + "screen; click Attack_Dash_Active; wait 1; click UseRage; screen");
+        Assert.Contains("fill Stats_PoolHealth: 0.86", s[1]);
         Assert.Contains("label PotionRage_Count: 3", s[1]);
         Assert.DoesNotContain("Stats_PoolHealth", s[2]);
         Assert.Contains("label PotionHealth_Count: 2", s[2]);
@@ -90,5 +105,36 @@ public class LevelEndTests
         Assert.StartsWith("MainMenu", s[4]);
         Assert.DoesNotContain("Store_NewItems", s[4]);
         Assert.Single(Regex.Matches(s[5], "Item_Image: Simple Sword"));
+    }
+
+    [Fact]
+    public void TheLastActivatorCountsDownSavesTheFloorWithItsLootAndTheMenuOpensTheNextFloor()
+    {
+        // A level-30 player with the Dragon Sword (saved through GameData and Item) clears floor 1: the Womb at the first activator, the archer
+        // and the mage walked to with the finger kept their way while striking, the mini boss, then past the exit door the last Womb and archer.
+        string prefs = MenuTests.SavedGame(() =>
+        {
+            GameData.Level = 30;
+            GameData.Experience = GameData.ExperienceForLevel(30);
+            Item.FindEquippedItem("Hand").Equipped = false;
+            Item.AddInventoryItem("Dragon Sword", 1).Equipped = true;
+        });
+        string waves = Walk(0, 100, "5.3") + "untouch; press BaseAttack; wait 3; release BaseAttack; wait 2; " + Walk(-35, 100, "3") + Strikes(5) + "untouch; "
+            + Walk(100, 0, "2.5") + Strikes(4) + "untouch; wait 3; " + Repeat(Walk(-70, -70, "0.2") + Strike + "untouch; ", 4) + "wait 3; ";
+        string last = Walk(0, 100, "3.5") + "untouch; wait 2; " + Repeat(Walk(-100, 73, "0.2") + Strike + "untouch; ", 2) + Walk(40, 100, "3") + Strikes(2) + "untouch; ";
+        string[] s = Screens("wait 5; click Menu_Play; wait 2; click Dungeon_Active; click 0/Floor_Unlocked; wait 4; " + waves + last
+            + "wait 1; screen; wait 9; screen; click Revive_Background; wait 4; screen", prefs);
+        Assert.Contains("label ExitMessage: You will leave this area in 9", s[1]);
+        Assert.Contains("AppMetr: event soft_currency {item_id=Loot Dungeon 1, value=4}", s[1]);
+        Assert.Contains("label Lose_Text2: Floor complete! Rate: 3 stars.", s[2]);
+        Assert.Contains("label Lose_Text1: Collected loot:", s[2]);
+        Assert.Contains("shown LootGrid/1: Coins Pack 1\nlabel Slot_Count: x4\nshown LootGrid/2: Badges Pack 1", s[2].Replace("\r", string.Empty));
+        Assert.Contains("label Revive_Text: Done", s[2]);
+        Assert.StartsWith("MainMenu", s[3]);
+        foreach (string shown in new[] { "label Coins_Count: 104", "label Badges_Count: 16", "shown Floor_Rating/Rating_Star_3", "shown 1/Floor_New", "shown UIFloors/Store_NewItems" })
+        {
+            Assert.Contains(shown, s[3]);
+        }
+        Assert.DoesNotContain("1/Floor_Locked", s[3]);
     }
 }

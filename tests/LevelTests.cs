@@ -96,15 +96,15 @@ public class LevelTests
     [Fact]
     public void KilledCreatureGivesExperienceDiesAndDrops()
     {
-        string[] s = Screens(Fight + "wait 3; screen; wait 5; screen; wait 1.5; screen; wait 5; screen");
+        string[] s = Screens(Fight + "wait 2.5; screen; wait 3.5; screen; wait 5; screen", 5);
         Assert.Contains("fill LifeBar_Bar: 0.82", s[2]);
-        Assert.Contains("fill Stats_PoolHealth: 0.72", s[3]);
-        Assert.Contains("label XP_Text: +5", s[4]);
-        Assert.Contains("fill Stats_PoolExperience: 0.08", s[4]);
-        Assert.Contains("shown Womb/Womb(Ragdoll)", s[4]);
-        Assert.Contains("object Coins(Clone)", s[5]);
-        Assert.Contains("object Destroy(Clone)", s[5]);
-        Assert.DoesNotContain("object Womb", s[5]);
+        Assert.Contains("fill Stats_PoolHealth: 0.86", s[3]);
+        Assert.Contains("label XP_Text: +5", s[3]);
+        Assert.Contains("fill Stats_PoolExperience: 0.08", s[3]);
+        Assert.Contains("shown Womb/Womb(Ragdoll)", s[3]);
+        Assert.Contains("object Coins(Clone)", s[4]);
+        Assert.Contains("object Destroy(Clone)", s[4]);
+        Assert.DoesNotContain("object Womb", s[4]);
     }
 
     [Fact]

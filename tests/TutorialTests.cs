@@ -26,7 +26,8 @@ public class TutorialTests
         string pad = "touch 300 300; wait 0.1; touch 300 400; wait 2; untouch; touch 300 400; wait 2; untouch; wait 1; click MessageOk; wait 3; ";
         string mob = string.Concat(Enumerable.Repeat(Hit(1) + Move(30, 100, "0.2"), 3)) + Hit(4) + "wait 4; click MessageOk; wait 1; " + Move(0, 100, "3") + "wait 3; ";
         string mobs = Charge + "wait 7.6; click MessageOk; wait 5; click UseRage; wait 1; " + Move(0, 100, "5") + "wait 1; " + Move(-100, 87, "2.3") + Hit(2);
-        string boss = Hit(20) + "wait 10; click UseHealth; wait 1; " + Move(83, 100, "2.8") + "wait 3; " + Charge + "wait 1.5; " + Hit(2) + "click UseHealth; " + Hit(9);
+        // The mini boss: a full charge first (it stuns it), then strikes, all released before the health hint takes the buttons away.
+        string boss = "press Attack_Charge_Active; wait 3; release Attack_Charge_Active; wait 1.5; " + Hit(14) + "wait 10; click UseHealth; wait 1; " + Move(83, 100, "2.8") + "wait 3; " + Charge + "wait 1.5; " + Hit(2) + "click UseHealth; " + Hit(9);
         string shown = HostRun.Play(HostRun.NewPrefs(), (Menu + pad + mob + mobs + boss + "wait 6; click MessageOk; wait 11; screen; click Revive_Background; wait 8; " + Store).Replace("click", "screen; click"));
         string[] s = shown.Split("scene: ");
         Assert.DoesNotContain("Error", shown);
