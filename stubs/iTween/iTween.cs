@@ -81,14 +81,25 @@ public class iTween : MonoBehaviour
         Hashtable clean = new Hashtable();
         foreach (DictionaryEntry entry in args)
             clean[entry.Key.ToString().ToLower()] = entry.Value is int || entry.Value is double ? System.Convert.ToSingle(entry.Value) : entry.Value;
-        iTween tween = target.AddComponent<iTween>();
-        tween._Args = clean;
-        tween._Type = type;
-        tween._By = by;
-        tween._Time = clean.Contains("time") ? (float)clean["time"] : 1f;
-        tween._Delay = clean.Contains("delay") ? (float)clean["delay"] : 0f;
-        tween._EaseType = clean.Contains("easetype") ? Parse<EaseType>(clean["easetype"]) : EaseType.easeOutExpo;
-        tween._LoopType = clean.Contains("looptype") ? Parse<LoopType>(clean["looptype"]) : LoopType.none;
+        target.AddComponent<iTween>().Setup(clean, type, by);
+    }
+
+    // A copy of a tweening object (Instantiate) runs the same tween from its start, as iTween's copies take up their arguments again.
+    internal override void CopiedFrom(Component source)
+    {
+        iTween tween = (iTween)source;
+        Setup(tween._Args, tween._Type, tween._By);
+    }
+
+    private void Setup(Hashtable args, string type, bool by)
+    {
+        _Args = args;
+        _Type = type;
+        _By = by;
+        _Time = args.Contains("time") ? (float)args["time"] : 1f;
+        _Delay = args.Contains("delay") ? (float)args["delay"] : 0f;
+        _EaseType = args.Contains("easetype") ? Parse<EaseType>(args["easetype"]) : EaseType.easeOutExpo;
+        _LoopType = args.Contains("looptype") ? Parse<LoopType>(args["looptype"]) : LoopType.none;
     }
 
     private static T Parse<T>(object value) where T : struct
