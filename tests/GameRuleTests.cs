@@ -13,7 +13,7 @@ public class EngineCollection
 public class GameRuleTests
 {
     // A new player: fresh prefs, the data read by the game's own DataParser (as GameManager does), a new save.
-    public static void NewPlayer()
+    internal static void NewPlayer()
     {
         Engine.ResourcesFolder = Path.Combine(HostRun.Root, "src", "Assets", "Resources");
         Engine.PrefsFolder = HostRun.NewPrefs();

@@ -1,5 +1,4 @@
 // Stand-in for NGUI's layout and scrolling parts (UIRoot, UIPanel, UIGrid, UIDraggablePanel, UIDragPanelContents, SpringPanel) and its event camera (UICamera).
-using System.Collections.Generic;
 using UnityEngine;
 
 public class UIRoot : MonoBehaviour
@@ -28,15 +27,8 @@ public class UIPanel : MonoBehaviour
 
 public class UIGrid : MonoBehaviour
 {
-    public enum Arrangement { Horizontal, Vertical }
-
-    public Arrangement arrangement = Arrangement.Horizontal;
-    public int maxPerLine;
     public float cellWidth = 200f;
-    public float cellHeight = 200f;
     public bool repositionNow;
-    public bool sorted;
-    public bool hideInactive = true;
 
     protected void Start()
     {
@@ -54,26 +46,12 @@ public class UIGrid : MonoBehaviour
 
     public void Reposition()
     {
-        List<Transform> children = new List<Transform>();
+        int x = 0;
         for (int i = 0; i < transform.childCount; i++)
         {
             Transform child = transform.GetChild(i);
-            if (child.gameObject.activeSelf || !hideInactive)
-                children.Add(child);
-        }
-        if (sorted)
-            children.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-        int x = 0;
-        int y = 0;
-        foreach (Transform child in children)
-        {
-            float z = child.localPosition.z;
-            child.localPosition = arrangement == Arrangement.Horizontal ? new Vector3(cellWidth * x, -cellHeight * y, z) : new Vector3(cellWidth * y, -cellHeight * x, z);
-            if (++x >= maxPerLine && maxPerLine > 0)
-            {
-                x = 0;
-                y++;
-            }
+            if (child.gameObject.activeSelf)
+                child.localPosition = new Vector3(cellWidth * x++, 0f, child.localPosition.z);
         }
     }
 }

@@ -7,11 +7,6 @@ public static class AppMetr
 {
     private const string IdentifierKey = "AppMetrInstanceIdentifier";
 
-    public static void TrackEvent(string eventName)
-    {
-        Debug.Log("AppMetr: event " + eventName);
-    }
-
     public static void TrackEvent(string eventName, IDictionary<string, object> properties)
     {
         Debug.Log("AppMetr: event " + eventName + " " + Format(properties));

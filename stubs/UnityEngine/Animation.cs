@@ -1,6 +1,5 @@
 // Stand-in for Unity's legacy Animation (UnityEngine): named clip states advanced with game time; nothing is skinned.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,9 +8,6 @@ namespace UnityEngine
     {
         Default = 0,
         Once = 1,
-        Clamp = 1,
-        Loop = 2,
-        PingPong = 4,
         ClampForever = 8
     }
 
@@ -31,7 +27,6 @@ namespace UnityEngine
     {
         internal float _Length;
         public WrapMode wrapMode;
-        public float frameRate = 30f;
 
         public float length
         {
@@ -69,7 +64,7 @@ namespace UnityEngine
         }
     }
 
-    public class Animation : Behaviour, IEnumerable
+    public class Animation : Behaviour
     {
         public AnimationClip clip;
         public bool playAutomatically = true;
@@ -87,11 +82,6 @@ namespace UnityEngine
             get { return _States.Exists(s => s.enabled); }
         }
 
-        public IEnumerator GetEnumerator()
-        {
-            return _States.ToArray().GetEnumerator();
-        }
-
         public void AddClip(AnimationClip clip, string newName)
         {
             AnimationState state = this[newName];
@@ -104,21 +94,10 @@ namespace UnityEngine
             state.wrapMode = clip.wrapMode;
         }
 
-        public AnimationClip GetClip(string name)
-        {
-            AnimationState state = this[name];
-            return state == null ? null : state.clip;
-        }
-
         public bool IsPlaying(string name)
         {
             AnimationState state = this[name];
             return state != null && state.enabled;
-        }
-
-        public bool Play()
-        {
-            return clip != null && Play(clip.name);
         }
 
         public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)
@@ -145,16 +124,6 @@ namespace UnityEngine
             Play(animation, mode);
         }
 
-        public void Blend(string animation, float targetWeight = 1f, float fadeLength = 0.3f)
-        {
-            AnimationState state = this[animation];
-            if (state != null)
-            {
-                state.enabled = true;
-                state.weight = targetWeight;
-            }
-        }
-
         public AnimationState PlayQueued(string animation, QueueMode queue = QueueMode.CompleteOthers, PlayMode mode = PlayMode.StopSameLayer)
         {
             AnimationState state = this[animation];
@@ -179,19 +148,6 @@ namespace UnityEngine
             {
                 state.Stop();
             }
-        }
-
-        public void Stop(string name)
-        {
-            AnimationState state = this[name];
-            if (state != null)
-            {
-                state.Stop();
-            }
-        }
-
-        public void Sample()
-        {
         }
 
         private void OnEnable()

@@ -5,10 +5,6 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
         IPhonePlayer = 8,
         Android = 11
     }
@@ -16,7 +12,6 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 
@@ -37,21 +32,11 @@ namespace UnityEngine
             Engine.RequestLevel(name, null);
         }
 
-        public static void LoadLevel(int index)
-        {
-            Engine.RequestLevel(Engine.SceneName(index), null);
-        }
-
         public static AsyncOperation LoadLevelAsync(string levelName)
         {
             var op = new AsyncOperation();
             Engine.RequestLevel(levelName, op);
             return op;
-        }
-
-        public static AsyncOperation LoadLevelAsync(int index)
-        {
-            return LoadLevelAsync(Engine.SceneName(index));
         }
 
         public static void OpenURL(string url)
@@ -89,11 +74,6 @@ namespace UnityEngine
             Console.WriteLine(message ?? "Null");
         }
 
-        public static void LogWarning(object message)
-        {
-            Log(message);
-        }
-
         public static void LogError(object message)
         {
             Console.WriteLine("Error: " + (message ?? "Null"));
@@ -102,14 +82,6 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             Console.WriteLine("Error: " + exception);
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f)
-        {
         }
     }
 }

@@ -258,7 +258,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void Send(GameObject go, string name, object arg, bool hasArg, SendMessageOptions options)
+        internal static void Send(GameObject go, string name, object arg, bool hasArg)
         {
             bool received = false;
             if (go.activeInHierarchy)
@@ -273,7 +273,7 @@ namespace UnityEngine
                     }
                 }
             }
-            if (!received && options == SendMessageOptions.RequireReceiver)
+            if (!received)
             {
                 Debug.LogError("SendMessage " + name + " has no receiver!");
             }
@@ -458,11 +458,6 @@ namespace UnityEngine
         {
             _PendingLevel = name;
             _PendingOperation = operation;
-        }
-
-        internal static string SceneName(int index)
-        {
-            return index >= 0 && index < _SceneNames.Count ? _SceneNames[index] : null;
         }
 
         private static void DoLevelLoad()

@@ -3,15 +3,7 @@ namespace UnityEngine
 {
     public enum TextAnchor
     {
-        UpperLeft,
-        UpperCenter,
-        UpperRight,
-        MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight
+        UpperCenter
     }
 
     public class Font : Object
@@ -45,18 +37,7 @@ namespace UnityEngine
             Engine.GuiTexts.Add(text);
         }
 
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
-        {
-            Engine.GuiTexts.Add(text);
-        }
-
         public static bool Button(string text, params GUILayoutOption[] options)
-        {
-            Engine.GuiTexts.Add(text);
-            return false;
-        }
-
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
         {
             Engine.GuiTexts.Add(text);
             return false;

@@ -4,12 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions
-    {
-        RequireReceiver,
-        DontRequireReceiver
-    }
-
     public sealed class GameObject : Object
     {
         internal readonly List<Component> _Components = new List<Component>();
@@ -18,10 +12,6 @@ namespace UnityEngine
         internal bool _KeepOnLoad;
         private int _Layer;
         private string _Tag = "Untagged";
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name) : this(name, false)
         {
@@ -202,59 +192,14 @@ namespace UnityEngine
             return Engine._Objects.Find(go => !go._Destroyed && go.name == name && go.activeInHierarchy);
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            GameObject[] all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Engine._Objects.FindAll(go => !go._Destroyed && go._Tag == tag && go.activeInHierarchy).ToArray();
-        }
-
         public void SendMessage(string methodName)
         {
-            Engine.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver);
+            Engine.Send(this, methodName, null, false);
         }
 
         public void SendMessage(string methodName, object value)
         {
-            Engine.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            Engine.Send(this, methodName, null, false, options);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            Engine.Send(this, methodName, value, true, options);
-        }
-
-        public void BroadcastMessage(string methodName)
-        {
-            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            Engine.Send(this, methodName, parameter, true, SendMessageOptions.DontRequireReceiver);
-            foreach (Transform child in transform._Children.ToArray())
-            {
-                child.gameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-            }
+            Engine.Send(this, methodName, value, true);
         }
 
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
@@ -265,7 +210,6 @@ namespace UnityEngine
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public NetworkView networkView { get { return GetComponent<NetworkView>(); } }
         public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
-        public Light light { get { return GetComponent<Light>(); } }
     }
 
     public class Component : Object
@@ -288,36 +232,16 @@ namespace UnityEngine
             set { _GameObject.name = value; }
         }
 
-        public string tag
-        {
-            get { return _GameObject.tag; }
-            set { _GameObject.tag = value; }
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return _GameObject.CompareTag(tag);
-        }
-
         internal virtual void CopiedFrom(Component source)
         {
         }
 
-        public Component GetComponent(Type type) { return _GameObject.GetComponent(type); }
         public T GetComponent<T>() where T : Component { return _GameObject.GetComponent<T>(); }
-        public Component[] GetComponents(Type type) { return _GameObject.GetComponents(type); }
         public T[] GetComponents<T>() where T : Component { return _GameObject.GetComponents<T>(); }
-        public Component GetComponentInChildren(Type type) { return _GameObject.GetComponentInChildren(type); }
         public T GetComponentInChildren<T>() where T : Component { return _GameObject.GetComponentInChildren<T>(); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return _GameObject.GetComponentsInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component { return _GameObject.GetComponentsInChildren<T>(includeInactive); }
         public void SendMessage(string methodName) { _GameObject.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { _GameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, SendMessageOptions options) { _GameObject.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { _GameObject.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { _GameObject.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { _GameObject.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { _GameObject.BroadcastMessage(methodName, parameter, options); }
 
         public Renderer renderer { get { return _GameObject.renderer; } }
         public Collider collider { get { return _GameObject.collider; } }
@@ -326,8 +250,6 @@ namespace UnityEngine
         public Camera camera { get { return _GameObject.camera; } }
         public AudioSource audio { get { return _GameObject.audio; } }
         public NetworkView networkView { get { return _GameObject.networkView; } }
-        public ParticleEmitter particleEmitter { get { return _GameObject.particleEmitter; } }
-        public Light light { get { return _GameObject.light; } }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -6,17 +6,13 @@ namespace UnityEngine
         Began,
         Moved,
         Stationary,
-        Ended,
-        Canceled
+        Ended
     }
 
     public struct Touch
     {
         public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
-        public float deltaTime;
-        public int tapCount;
         public TouchPhase phase;
     }
 
@@ -34,8 +30,7 @@ namespace UnityEngine
             if (_Down || _WasDown)
             {
                 _Phase = !_WasDown ? TouchPhase.Began : !_Down ? TouchPhase.Ended : _Position != _LastPosition ? TouchPhase.Moved : TouchPhase.Stationary;
-                Vector2 delta = _WasDown ? _Position - _LastPosition : Vector2.zero;
-                _Touches = new[] { new Touch { fingerId = 0, position = _Position, deltaPosition = delta, deltaTime = Time.deltaTime, tapCount = 1, phase = _Phase } };
+                _Touches = new[] { new Touch { fingerId = 0, position = _Position, phase = _Phase } };
             }
             else
             {
@@ -50,16 +45,6 @@ namespace UnityEngine
             get { return (Touch[])_Touches.Clone(); }
         }
 
-        public static int touchCount
-        {
-            get { return _Touches.Length; }
-        }
-
-        public static Touch GetTouch(int index)
-        {
-            return _Touches[index];
-        }
-
         public static Vector3 mousePosition
         {
             get { return _Position; }
@@ -68,16 +53,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button)
         {
             return button == 0 && _Touches.Length > 0 && _Phase != TouchPhase.Ended;
-        }
-
-        public static bool GetMouseButtonDown(int button)
-        {
-            return button == 0 && _Touches.Length > 0 && _Phase == TouchPhase.Began;
-        }
-
-        public static bool GetMouseButtonUp(int button)
-        {
-            return button == 0 && _Touches.Length > 0 && _Phase == TouchPhase.Ended;
         }
     }
 }

@@ -45,50 +45,6 @@ namespace UnityEngine
             return c;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var method = Engine.FindMethod(GetType(), methodName);
-            if (method == null)
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            object[] args = method.GetParameters().Length == 1 ? new[] { value } : new object[0];
-            Coroutine c = StartCoroutine((IEnumerator)method.Invoke(this, args));
-            if (c != null)
-            {
-                c._MethodName = methodName;
-            }
-            return c;
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine c in Engine._Coroutines)
-            {
-                if (c._Owner == this && c._MethodName == methodName)
-                {
-                    c._Done = true;
-                }
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in Engine._Coroutines)
-            {
-                if (c._Owner == this && c._Routine == routine)
-                {
-                    c._Done = true;
-                }
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in Engine._Coroutines)
@@ -110,11 +66,6 @@ namespace UnityEngine
             Engine._Invokes.Add(new Engine.PendingInvoke { Owner = this, Method = methodName, Time = Time.time + time, Rate = repeatRate });
         }
 
-        public void CancelInvoke()
-        {
-            Engine._Invokes.RemoveAll(i => ReferenceEquals(i.Owner, this));
-        }
-
         public void CancelInvoke(string methodName)
         {
             Engine._Invokes.RemoveAll(i => ReferenceEquals(i.Owner, this) && i.Method == methodName);
@@ -123,11 +74,6 @@ namespace UnityEngine
         public bool IsInvoking(string methodName)
         {
             return Engine._Invokes.Exists(i => ReferenceEquals(i.Owner, this) && i.Method == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return Engine._Invokes.Exists(i => ReferenceEquals(i.Owner, this));
         }
     }
 
@@ -168,7 +114,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour _Owner;
         internal readonly IEnumerator _Routine;
-        internal string _MethodName;
         internal bool _Done;
         internal object _Wait;
         internal float _WakeTime;

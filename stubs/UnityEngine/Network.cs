@@ -8,31 +8,25 @@ namespace UnityEngine
     public enum NetworkPeerType
     {
         Disconnected,
-        Server,
-        Client,
-        Connecting
+        Server
     }
 
     public enum NetworkConnectionError
     {
-        NoError = 0,
-        CreateSocketOrThreadFailure = -1
+        NoError = 0
     }
 
     public enum RPCMode
     {
-        Server = 0,
         Others = 1,
         All = 2,
-        OthersBuffered = 5,
-        AllBuffered = 6
+        OthersBuffered = 5
     }
 
     public enum NetworkStateSynchronization
     {
         Off,
-        ReliableDeltaCompressed,
-        Unreliable
+        ReliableDeltaCompressed
     }
 
     [AttributeUsage(AttributeTargets.Method)]
@@ -66,17 +60,12 @@ namespace UnityEngine
     {
         internal readonly List<object> _Written = new List<object>();
 
-        public bool isWriting { get { return true; } }
         public bool isReading { get { return false; } }
 
-        public void Serialize(ref bool value) { _Written.Add(value); }
-        public void Serialize(ref char value) { _Written.Add(value); }
-        public void Serialize(ref short value) { _Written.Add(value); }
         public void Serialize(ref int value) { _Written.Add(value); }
         public void Serialize(ref float value) { _Written.Add(value); }
         public void Serialize(ref Vector3 value) { _Written.Add(value); }
         public void Serialize(ref Quaternion value) { _Written.Add(value); }
-        public void Serialize(ref NetworkViewID value) { _Written.Add(value); }
     }
 
     public class NetworkView : Behaviour

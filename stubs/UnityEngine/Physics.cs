@@ -8,8 +8,7 @@ namespace UnityEngine
     {
         Force,
         Acceleration,
-        Impulse,
-        VelocityChange
+        Impulse
     }
 
     [Flags]
@@ -17,14 +16,12 @@ namespace UnityEngine
     {
         None = 0,
         Sides = 1,
-        Above = 2,
         Below = 4
     }
 
     public struct RaycastHit
     {
         public Vector3 point;
-        public Vector3 normal;
         public float distance;
         public Collider collider;
 
@@ -32,50 +29,24 @@ namespace UnityEngine
         {
             get { return collider == null ? null : collider.transform; }
         }
-
-        public Rigidbody rigidbody
-        {
-            get { return collider == null ? null : collider.attachedRigidbody; }
-        }
     }
 
     public class ControllerColliderHit
     {
-        public CharacterController controller;
         public Collider collider;
         public Vector3 point;
-        public Vector3 normal;
-        public Vector3 moveDirection;
-        public float moveLength;
 
         public GameObject gameObject { get { return collider.gameObject; } }
-        public Transform transform { get { return collider.transform; } }
-        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
     }
 
     public struct LayerMask
     {
         private static readonly string[] _Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Floor", "Player", "Creature", "Ragdoll" };
-        private int _Mask;
-
-        public int value
-        {
-            get { return _Mask; }
-            set { _Mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask) { return mask._Mask; }
-        public static implicit operator LayerMask(int mask) { return new LayerMask { _Mask = mask }; }
 
         public static int NameToLayer(string layerName)
         {
             int index = Array.IndexOf(_Names, layerName);
             return string.IsNullOrEmpty(layerName) ? -1 : index;
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < _Names.Length ? _Names[layer] : "";
         }
     }
 
@@ -115,11 +86,6 @@ namespace UnityEngine
         {
             Bounds b = bounds;
             return Vector3.Min(Vector3.Max(position, b.min), b.max);
-        }
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
-        {
-            return Physics.HitCollider(this, ray, distance, out hitInfo);
         }
 
         internal static Bounds BoxBounds(Transform t, Vector3 center, Vector3 size)
@@ -174,11 +140,6 @@ namespace UnityEngine
         public float stepOffset = 0.3f;
         private Vector3 _Velocity;
         private CollisionFlags _Flags;
-
-        public bool isGrounded
-        {
-            get { return (_Flags & CollisionFlags.Below) != 0; }
-        }
 
         public Vector3 velocity
         {
@@ -245,7 +206,7 @@ namespace UnityEngine
             foreach (Collider c in hits)
             {
                 Vector3 point = c.ClosestPointOnBounds(pos);
-                var hit = new ControllerColliderHit { controller = this, collider = c, point = point, normal = (pos - point).normalized, moveDirection = motion.normalized, moveLength = motion.magnitude };
+                var hit = new ControllerColliderHit { collider = c, point = point };
                 Engine.SendToBehaviours(gameObject, "OnControllerColliderHit", hit);
             }
             return _Flags;
@@ -362,22 +323,6 @@ namespace UnityEngine
             hit.point = ray.GetPoint(distance);
             hit.distance = distance;
             hit.collider = c;
-            Vector3 local = hit.point - b.center;
-            Vector3 e = b.extents;
-            int axis = 0;
-            float best = -1f;
-            for (int i = 0; i < 3; i++)
-            {
-                float f = e[i] > 0f ? Mathf.Abs(local[i]) / e[i] : 1f;
-                if (f > best)
-                {
-                    best = f;
-                    axis = i;
-                }
-            }
-            Vector3 normal = Vector3.zero;
-            normal[axis] = Mathf.Sign(local[axis]);
-            hit.normal = normal;
             return true;
         }
 
@@ -397,12 +342,6 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             return Raycast(new Ray(origin, direction), out hitInfo, distance, layerMask);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return Raycast(new Ray(origin, direction), out hit, distance, layerMask);
         }
 
         public static RaycastHit[] RaycastAll(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
@@ -444,7 +383,7 @@ namespace UnityEngine
                     }
                 }
                 Vector3 point = c.ClosestPointOnBounds(ray.GetPoint(d));
-                hits.Add(new RaycastHit { point = point, normal = -ray.direction, distance = d, collider = c });
+                hits.Add(new RaycastHit { point = point, distance = d, collider = c });
             }
             return hits.ToArray();
         }

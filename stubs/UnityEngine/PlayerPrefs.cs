@@ -1,6 +1,5 @@
-// Stand-in for Unity's PlayerPrefs (UnityEngine): typed values kept in Engine.PrefsFolder/prefs.txt, one escaped key=value a line.
+// Stand-in for Unity's PlayerPrefs (UnityEngine): string values kept in Engine.PrefsFolder/prefs.txt, one escaped key=value a line.
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -64,50 +63,16 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        private static void Set(string key, string typed)
+        public static void SetString(string key, string value)
         {
-            Values[key] = typed;
+            Values[key] = value;
             Save();
-        }
-
-        private static string Get(string key, char type)
-        {
-            string v;
-            return Values.TryGetValue(key, out v) && v.Length > 1 && v[0] == type ? v.Substring(2) : null;
-        }
-
-        public static void SetInt(string key, int value) { Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture)); }
-        public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static void SetString(string key, string value) { Set(key, "s:" + value); }
-
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            string v = Get(key, 'i');
-            return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture);
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            string v = Get(key, 'f');
-            return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
         }
 
         public static string GetString(string key, string defaultValue = "")
         {
-            return Get(key, 's') ?? defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key))
-            {
-                Save();
-            }
+            string v;
+            return Values.TryGetValue(key, out v) ? v : defaultValue;
         }
 
         public static void DeleteAll()

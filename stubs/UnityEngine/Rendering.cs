@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering (UnityEngine): renderers, materials, textures, camera projection, screen, lights, particles, gizmos; nothing is drawn.
+// Stand-in for Unity's rendering (UnityEngine): renderers, materials, textures, camera projection, screen, particles, gizmos; nothing is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -8,8 +8,7 @@ namespace UnityEngine
     {
         Skybox = 1,
         SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
+        Depth = 3
     }
 
     public class Renderer : Component
@@ -123,7 +122,6 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color color) { _Properties[propertyName] = color; }
         public Color GetColor(string propertyName) { object v; return _Properties.TryGetValue(propertyName, out v) ? (Color)v : Color.white; }
         public void SetFloat(string propertyName, float value) { _Properties[propertyName] = value; }
-        public float GetFloat(string propertyName) { object v; return _Properties.TryGetValue(propertyName, out v) ? (float)v : 0f; }
     }
 
     public class Texture : Object
@@ -165,8 +163,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float depth;
-        public int cullingMask = -1;
         public Color backgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 
@@ -206,22 +202,6 @@ namespace UnityEngine
             }
             return new Vector3((local.x / (h * aspect) + 1f) * 0.5f * Screen.width, (local.y / h + 1f) * 0.5f * Screen.height, local.z);
         }
-
-        private Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            float h = HalfHeight(position.z);
-            var local = new Vector3((position.x / Screen.width * 2f - 1f) * h * aspect, (position.y / Screen.height * 2f - 1f) * h, position.z);
-            return transform.position + transform.rotation * local;
-        }
-
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            return new Ray(transform.position, ScreenToWorldPoint(new Vector3(position.x, position.y, 1f)) - transform.position);
-        }
-    }
-
-    public class Light : Behaviour
-    {
     }
 
     public class ParticleEmitter : Component

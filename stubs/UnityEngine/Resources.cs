@@ -14,10 +14,6 @@ namespace UnityEngine
             _Bytes = bytes;
         }
 
-        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text))
-        {
-        }
-
         public string text
         {
             get
@@ -66,11 +62,6 @@ namespace UnityEngine
                 asset = go.GetComponent(systemTypeInstance);
             }
             return systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
-        }
-
-        public static T Load<T>(string path) where T : Object
-        {
-            return Load(path, typeof(T)) as T;
         }
 
         public static AsyncOperation UnloadUnusedAssets()

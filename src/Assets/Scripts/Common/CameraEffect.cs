@@ -1,7 +1,6 @@
 [System.Flags]
 public enum CameraEffect
 {
-    None = 0,
     Quake = 1,
 }
 
