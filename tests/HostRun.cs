@@ -2,7 +2,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Globalization;
 using System.Runtime.CompilerServices;
+using Xunit;
 
 public static class HostRun
 {
@@ -12,6 +14,23 @@ public static class HostRun
     private static string Here([CallerFilePath] string file = null)
     {
         return Path.GetDirectoryName(file);
+    }
+
+    // From a new start into Dungeon's first floor.
+    public const string EnterFloor = "wait 5; click AskMenuNo; click Menu_Play; wait 2; click Dungeon_Active; click 0/Floor_Unlocked; wait 4; ";
+
+    // The joystick: a touch on the left half, then the finger moved by (dx, dy) on the screen for the seconds given, and lifted.
+    public static string Move(int dx, int dy, float seconds)
+    {
+        return "touch 300 300; wait 0.1; touch " + (300 + dx) + " " + (300 + dy) + "; wait " + seconds.ToString(CultureInfo.InvariantCulture) + "; untouch; ";
+    }
+
+    // The screens a run printed, none with an error: [1] is the first `screen` (with the logs that followed it), [0] what came before.
+    public static string[] Screens(string prefs, string commands, int seed = 1)
+    {
+        string shown = Play(prefs ?? NewPrefs(), commands, seed);
+        Assert.DoesNotContain("Error", shown);
+        return shown.Split("scene: ");
     }
 
     public static string NewPrefs()

@@ -1,26 +1,19 @@
 using System.Text.RegularExpressions;
 using Xunit;
+using static HostRun;
 
 // The level's GUI and its end (jobs 20 to 24), played through the host from a new start: menu -> Play -> Dungeon -> floor 1.
 // Job 24 plays from a save made in-process, so: the "Engine" collection.
 [Collection("Engine")]
 public class LevelEndTests
 {
-    private const string Enter = "wait 5; click AskMenuNo; click Menu_Play; wait 2; click Dungeon_Active; click 0/Floor_Unlocked; wait 4; ";
     // Up to the first spawn activator, where the Womb comes and hits.
-    private const string Fight = Enter + "touch 300 300; wait 0.1; touch 300 400; wait 5.3; untouch; wait 1; ";
+    private const string Fight = EnterFloor + "touch 300 300; wait 0.1; touch 300 400; wait 5.3; untouch; wait 1; ";
     // With seed 1 the barrel right of the start drops a Simple Sword: broken and picked up into the round's loot, then on to the waves.
-    private const string Loot = Enter + "touch 300 300; wait 0.1; touch 400 300; wait 2; untouch; press BaseAttack; wait 1.5; release BaseAttack; wait 2.5; "
+    private const string Loot = EnterFloor + "touch 300 300; wait 0.1; touch 400 300; wait 2; untouch; press BaseAttack; wait 1.5; release BaseAttack; wait 2.5; "
         + "touch 300 300; wait 0.1; touch 400 300; wait 0.4; untouch; wait 0.2; touch 300 300; wait 0.1; touch 250 400; wait 6; untouch; wait 60; ";
     // Block drains a little rage, then the rage potion.
     private const string Rage = "press BlockAttack; wait 1; release BlockAttack; wait 0.3; click UseRage; ";
-
-    private static string[] Screens(string commands, string prefs = null)
-    {
-        string shown = HostRun.Play(prefs ?? HostRun.NewPrefs(), commands);
-        Assert.DoesNotContain("Error", shown);
-        return shown.Split("scene: ");
-    }
 
     private static string Repeat(string commands, int times)
     {
@@ -43,7 +36,7 @@ public class LevelEndTests
     [Fact]
     public void PotionsAreDrunkThenPaidWithBadgesThenTheBuyPanelOpens()
     {
-        string[] s = Screens(Fight + "press BaseAttack; wait 12; release BaseAttack; click UseRage; screen; click UseHealth; wait 0.5; screen; "
+        string[] s = Screens(null, Fight + "press BaseAttack; wait 12; release BaseAttack; click UseRage; screen; click UseHealth; wait 0.5; screen; "
             + Rage + "screen; " + Repeat(Rage, 2) + "screen; " + Repeat(Rage, 6) + "screen; click Attack_Dash_Active; wait 1; click UseRage; screen");
         Assert.Contains("fill Stats_PoolHealth: 0.86", s[1]);
         Assert.Contains("label PotionRage_Count: 3", s[1]);
@@ -60,7 +53,7 @@ public class LevelEndTests
     [Fact]
     public void PauseStopsTimeTogglesSoundAndAsksBeforeLeaving()
     {
-        string[] s = Screens(Fight + "wait 1; click Pause; screen; wait 3; click Music; click Sound; screen; click Resume; wait 1; screen; "
+        string[] s = Screens(null, Fight + "wait 1; click Pause; screen; wait 3; click Music; click Sound; screen; click Resume; wait 1; screen; "
             + "click Pause; click MainMenu; screen; click Revive_Background; screen");
         string womb = Regex.Match(s[1], @"object Womb at \([^)]+\)").Value;
         Assert.DoesNotContain("Coins_Count", s[1]);
@@ -79,7 +72,7 @@ public class LevelEndTests
     [Fact]
     public void BuyPanelShowsPacksAndTheStoreDoesNotPay()
     {
-        string[] s = Screens(Enter + "click Coins; screen; click Buy1; wait 1; screen; click Badges; click Buy2; wait 1; screen");
+        string[] s = Screens(null, EnterFloor + "click Coins; screen; click Buy1; wait 1; screen; click Badges; click Buy2; wait 1; screen");
         Assert.Contains("label Buy1_Description: 1000 coins.", s[1]);
         Assert.Contains("label Buy1_Price: BUY $0.99", s[1]);
         Assert.Contains("label Buy2_Price: BUY $4.99", s[1]);
@@ -93,7 +86,7 @@ public class LevelEndTests
     [Fact]
     public void KilledPlayerRevivesForBadgesOrGivesUpTheLoot()
     {
-        string[] s = Screens(Loot + "screen; click Revive_Background; wait 3; screen; wait 60; click Revive_Background; screen; click BuyClose; click KilledGiveUp; wait 4; screen; click Store; screen");
+        string[] s = Screens(null, Loot + "screen; click Revive_Background; wait 3; screen; wait 60; click Revive_Background; screen; click BuyClose; click KilledGiveUp; wait 4; screen; click Store; screen");
         Assert.Contains("label Lose_Text2: You were killed!", s[1]);
         Assert.Contains("label Lose_Text1: If you don't revive you will lose:", s[1]);
         Assert.Contains("shown LootGrid/1: Simple Sword", s[1]);
@@ -122,8 +115,8 @@ public class LevelEndTests
         string waves = Walk(0, 100, "5.3") + "untouch; press BaseAttack; wait 3; release BaseAttack; wait 2; " + Walk(-35, 100, "3") + Strikes(5) + "untouch; "
             + Walk(100, 0, "2.5") + Strikes(4) + "untouch; wait 3; " + Repeat(Walk(-70, -70, "0.2") + Strike + "untouch; ", 4) + "wait 3; ";
         string last = Walk(0, 100, "3.5") + "untouch; wait 2; " + Repeat(Walk(-100, 73, "0.2") + Strike + "untouch; ", 2) + Walk(40, 100, "3") + Strikes(2) + "untouch; ";
-        string[] s = Screens("wait 5; click Menu_Play; wait 2; click Dungeon_Active; click 0/Floor_Unlocked; wait 4; " + waves + last
-            + "wait 1; screen; wait 9; screen; click Revive_Background; wait 4; screen", prefs);
+        string[] s = Screens(prefs, "wait 5; click Menu_Play; wait 2; click Dungeon_Active; click 0/Floor_Unlocked; wait 4; " + waves + last
+            + "wait 1; screen; wait 9; screen; click Revive_Background; wait 4; screen");
         Assert.Contains("label ExitMessage: You will leave this area in 9", s[1]);
         Assert.Contains("AppMetr: event soft_currency {item_id=Loot Dungeon 1, value=4}", s[1]);
         Assert.Contains("label Lose_Text2: Floor complete! Rate: 3 stars.", s[2]);

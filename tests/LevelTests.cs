@@ -1,29 +1,16 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
+using static HostRun;
 
 // The level's jobs (13 to 19), played through the host from a new start: menu -> Play -> Dungeon -> floor 1.
 public class LevelTests
 {
-    private const string Enter = "wait 5; click AskMenuNo; click Menu_Play; wait 2; click Dungeon_Active; click 0/Floor_Unlocked; wait 4; ";
-    // The joystick: a touch on the left half, then the finger moved by (dx, dy) on the screen.
-    private static string Move(int dx, int dy, float seconds)
-    {
-        return "touch 300 300; wait 0.1; touch " + (300 + dx) + " " + (300 + dy) + "; wait " + seconds.ToString(CultureInfo.InvariantCulture) + "; untouch; ";
-    }
-
     // Up to the first spawn activator, then the base attack held.
-    private static readonly string Fight = Enter + Move(0, 100, 5.3f) + "wait 1; screen; press BaseAttack; ";
+    private static readonly string Fight = EnterFloor + Move(0, 100, 5.3f) + "wait 1; screen; press BaseAttack; ";
     // To the barrel on the right of the start, and two hits.
-    private static readonly string Barrel = Enter + Move(100, 0, 2f) + "press BaseAttack; wait 1.5; release BaseAttack; wait 1; screen; ";
+    private static readonly string Barrel = EnterFloor + Move(100, 0, 2f) + "press BaseAttack; wait 1.5; release BaseAttack; wait 1; screen; ";
 
-    // The screens a run printed: [1] is the first `screen`, [0] what came before.
-    private static string[] Screens(string commands, int seed = 1)
-    {
-        string shown = HostRun.Play(HostRun.NewPrefs(), commands, seed);
-        Assert.DoesNotContain("Error", shown);
-        return shown.Split("scene: ");
-    }
 
     // Where the screen shows the object: its x, y, z.
     private static float[] At(string screen, string name)
@@ -41,7 +28,7 @@ public class LevelTests
     [Fact]
     public void LevelStartShowsTheGuiAndThePlayer()
     {
-        string[] s = Screens(Enter + "screen");
+        string[] s = Screens(null, EnterFloor + "screen");
         Assert.StartsWith("DungeonPart01", s[1]);
         foreach (string shown in new[] { "fill Stats_PoolExperience: 0", "label PotionHealth_Count: 3", "label PotionRage_Count: 3", "label Coins_Count: 100", "label Badges_Count: 15", "label Stats_Level: 1", "object Player at (0.0, 0.0, -15.0)", "shown WeaponRight/SimpleSword(Clone)" })
         {
@@ -52,7 +39,7 @@ public class LevelTests
     [Fact]
     public void TheJoystickMovesThePlayerAndACameraZoneMovesTheCameraBack()
     {
-        string[] s = Screens(Enter + Move(-100, 0, 2f) + "wait 0.5; screen; " + Move(0, 100, 2.5f) + "wait 2; screen");
+        string[] s = Screens(null, EnterFloor + Move(-100, 0, 2f) + "wait 0.5; screen; " + Move(0, 100, 2.5f) + "wait 2; screen");
         Assert.True(At(s[1], "Player")[0] < -4f);
         Assert.NotEqual(-3.5f, At(s[1], "Decoration")[0]);
         Assert.DoesNotContain("Billboard", s[1]);
@@ -65,7 +52,7 @@ public class LevelTests
     public void AttacksCountHitsSpendRageStartCooldownsAndGoInactive()
     {
         string skills = "press Attack_Charge_Active; wait 2; release Attack_Charge_Active; wait 1.5; screen; click Attack_Dash_Active; wait 1; click Attack_Dodge_Active; wait 1; screen; ";
-        string[] s = Screens(Enter + skills + "press BlockAttack; wait 3; release BlockAttack; wait 0.5; screen; " + Move(0, 100, 5.3f) + "press BaseAttack; wait 6; screen");
+        string[] s = Screens(null, EnterFloor + skills + "press BlockAttack; wait 3; release BlockAttack; wait 0.5; screen; " + Move(0, 100, 5.3f) + "press BaseAttack; wait 6; screen");
         Assert.Contains("fill Attack_Charge_Timer", s[1]);
         Assert.Contains("fill Stats_PoolRage: 0.6", s[1]);
         Assert.DoesNotContain("Inactive", s[1]);
@@ -84,7 +71,7 @@ public class LevelTests
     [Fact]
     public void TheActivatorSpawnsWavesThatComeAndAttack()
     {
-        string[] s = Screens(Fight + "wait 3; screen; wait 6.5; release BaseAttack; wait 4.5; screen; wait 2.5; screen");
+        string[] s = Screens(null, Fight + "wait 3; screen; wait 6.5; release BaseAttack; wait 4.5; screen; wait 2.5; screen");
         Assert.True(At(s[1], "Womb")[2] > 7f);
         Assert.True(At(s[2], "Womb")[2] < 3f);
         Assert.Contains("fill Stats_PoolHealth: 0.72", s[3]);
@@ -96,7 +83,7 @@ public class LevelTests
     [Fact]
     public void KilledCreatureGivesExperienceDiesAndDrops()
     {
-        string[] s = Screens(Fight + "wait 2.5; screen; wait 3.5; screen; wait 5; screen", 5);
+        string[] s = Screens(null, Fight + "wait 2.5; screen; wait 3.5; screen; wait 5; screen", 5);
         Assert.Contains("fill LifeBar_Bar: 0.82", s[2]);
         Assert.Contains("fill Stats_PoolHealth: 0.86", s[3]);
         Assert.Contains("label XP_Text: +5", s[3]);
@@ -110,7 +97,7 @@ public class LevelTests
     [Fact]
     public void AHitBarrelBreaksAndDropsByTheRolls()
     {
-        string[] s = Screens(Enter + "screen; " + Barrel, 5559138);
+        string[] s = Screens(null, EnterFloor + "screen; " + Barrel, 5559138);
         Assert.Contains("object Barrel at (3.5, 0.5, -15.5)", s[1]);
         Assert.DoesNotContain("object Barrel at (3.5, 0.5, -15.5)", s[2]);
         Assert.Contains("object Barrel Destroy Effect(Clone) at (3.5, 0.8, -15.5)", s[2]);
@@ -120,7 +107,7 @@ public class LevelTests
     [Fact]
     public void WalkingOntoABonusCollectsIt()
     {
-        string[] s = Screens(Barrel + "wait 1.5; " + Move(100, 0, 0.4f) + "wait 0.2; screen", 5559138);
+        string[] s = Screens(null, Barrel + "wait 1.5; " + Move(100, 0, 0.4f) + "wait 0.2; screen", 5559138);
         Assert.Contains("label PotionHealth_Count: 4", s[2]);
         Assert.Contains("label FlyMessage_Text: +1 Health Potion", s[2]);
         Assert.DoesNotContain("Health(Clone)", s[2]);

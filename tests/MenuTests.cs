@@ -2,6 +2,7 @@ using System;
 using CodeStage.AntiCheat;
 using UnityEngine;
 using Xunit;
+using static HostRun;
 
 // The main menu's jobs (3 to 12), played through the host. Saved games are made in-process, so: the "Engine" collection.
 [Collection("Engine")]
@@ -9,14 +10,6 @@ public class MenuTests
 {
     private const string Start = "wait 5; click AskMenuNo; ";
     private const string Sell = "click Sell_Background; click AskMenuYes; ";
-
-    // The screens a run printed: [1] is the first `screen` (with the logs that followed it), [0] what came before.
-    private static string[] Screens(string prefs, string commands, int seed = 1)
-    {
-        string shown = HostRun.Play(prefs, commands, seed);
-        Assert.DoesNotContain("Error", shown);
-        return shown.Split("scene: ");
-    }
 
     // A player who has started before, changed through the game's own GameData.
     internal static string SavedGame(Action change)
@@ -43,7 +36,7 @@ public class MenuTests
     [Fact]
     public void LocationsOpenByProgressAndTheirFloorsShowLocksBossesAndModes()
     {
-        string[] s = Screens(HostRun.NewPrefs(), Start + "click Menu_Play; wait 2; screen; click Dungeon_Active; screen; click Hell_Background; screen; click Back; screen");
+        string[] s = Screens(null, Start + "click Menu_Play; wait 2; screen; click Dungeon_Active; screen; click Hell_Background; screen; click Back; screen");
         Assert.Contains("shown Mountain/Mountain_Lock", s[1]);
         Assert.Contains("shown Forest/Forest_Lock", s[1]);
         Assert.DoesNotContain("Dungeon_Lock", s[1]);
@@ -61,7 +54,7 @@ public class MenuTests
     [Fact]
     public void StoreBuysSellsAndAsksForMoneyWhileRealMoneyPacksAreNotPaid()
     {
-        string[] s = Screens(HostRun.NewPrefs(), Start + "click Store; click 2; click Buy_Background; screen; click AskMenuYes; click Buy_Background; screen; "
+        string[] s = Screens(null, Start + "click Store; click 2; click Buy_Background; screen; click AskMenuYes; click Buy_Background; screen; "
             + "click 9; " + Sell + "screen; click 2; click Buy_Background; click UIStore/Back; wait 1; screen; "
             + "click Store; click 9; " + Sell + Sell + "click 10; " + Sell + Sell + Sell + "click 11; click Buy_Background; screen");
         Assert.Contains("label Info_Text: Not enough coins.\\nBuy more", s[1]);
@@ -82,7 +75,7 @@ public class MenuTests
     [Fact]
     public void ItemInfoComparesWithTheEquippedItemAndListsAPacksContents()
     {
-        string[] s = Screens(HostRun.NewPrefs(), Start + "click Store; click 1/Item_Info/Item_Info_Background; screen; click ItemInfoBack; "
+        string[] s = Screens(null, Start + "click Store; click 1/Item_Info/Item_Info_Background; screen; click ItemInfoBack; "
             + "click 11/Item_Info/Item_Info_Background; click PackInfo_Pack2; screen");
         Assert.Contains("label Background_Title: COMPARE", s[1]);
         Assert.Contains("shown Equipped/Item_Image: Simple Sword", s[1]);
@@ -99,7 +92,7 @@ public class MenuTests
     [InlineData(4, false)]
     public void UpgradeTakesCoinsAndIngotsAndSucceedsByTheRoll(int seed, bool success)
     {
-        string[] s = Screens(HostRun.NewPrefs(), Start + "click Store; click 0; click Upgrade_Background; click UpgradeCoins_Pressed; screen; "
+        string[] s = Screens(null, Start + "click Store; click 0; click Upgrade_Background; click UpgradeCoins_Pressed; screen; "
             + "click AskMenuYes; click Buy_Background; click 9; " + Sell + "click 0; click Upgrade_Background; click UpgradeCoins_Pressed; wait 4; screen; wait 3; screen", seed);
         Assert.Contains("label Info_Text: Not enough ingots.\\nBuy more?", s[1]);
         Assert.Contains("label Coins_Count: 200", s[2]);

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static HostRun;
 
 // Job 25: the tutorial from the first-start ask to its end, played through the host: the menu hints, the Tutorial level's
 // steps, the store hints and back to the locations.
@@ -11,11 +12,6 @@ public class TutorialTests
         return string.Concat(Enumerable.Repeat("press BaseAttack; wait 1.5; release BaseAttack; wait 0.3; ", times));
     }
 
-    private static string Move(int dx, int dy, string seconds)
-    {
-        return "touch 300 300; wait 0.1; touch " + (300 + dx) + " " + (300 + dy) + "; wait " + seconds + "; untouch; ";
-    }
-
     private const string Menu = "wait 5; click AskMenuYes; wait 3; click Menu_Play; wait 5; click Tutorial_Active; wait 5; click 0/Floor_Unlocked; wait 6; screen; ";
     private const string Charge = "press Attack_Charge_Active; wait 2; release Attack_Charge_Active; wait 2; ";
     private const string Store = "click Store; wait 6; click Menu/2; wait 4; click Equip_Background; wait 6; click Menu/9; wait 4; click Buy_Background; wait 4; click Back; wait 4; click Back; wait 8; screen; click Dungeon_Active; wait 2; screen";
@@ -24,10 +20,10 @@ public class TutorialTests
     public void TheTutorialRunsFromTheAskToItsEnd()
     {
         string pad = "touch 300 300; wait 0.1; touch 300 400; wait 2; untouch; touch 300 400; wait 2; untouch; wait 1; click MessageOk; wait 3; ";
-        string mob = string.Concat(Enumerable.Repeat(Hit(1) + Move(30, 100, "0.2"), 3)) + Hit(4) + "wait 4; click MessageOk; wait 1; " + Move(0, 100, "3") + "wait 3; ";
-        string mobs = Charge + "wait 7.6; click MessageOk; wait 5; click UseRage; wait 1; " + Move(0, 100, "5") + "wait 1; " + Move(-100, 87, "2.3") + Hit(2);
+        string mob = string.Concat(Enumerable.Repeat(Hit(1) + Move(30, 100, 0.2f), 3)) + Hit(4) + "wait 4; click MessageOk; wait 1; " + Move(0, 100, 3f) + "wait 3; ";
+        string mobs = Charge + "wait 7.6; click MessageOk; wait 5; click UseRage; wait 1; " + Move(0, 100, 5f) + "wait 1; " + Move(-100, 87, 2.3f) + Hit(2);
         // The mini boss: a full charge first (it stuns it), then strikes, all released before the health hint takes the buttons away.
-        string boss = "press Attack_Charge_Active; wait 3; release Attack_Charge_Active; wait 1.5; " + Hit(14) + "wait 10; click UseHealth; wait 1; " + Move(83, 100, "2.8") + "wait 3; " + Charge + "wait 1.5; " + Hit(2) + "click UseHealth; " + Hit(9);
+        string boss = "press Attack_Charge_Active; wait 3; release Attack_Charge_Active; wait 1.5; " + Hit(14) + "wait 10; click UseHealth; wait 1; " + Move(83, 100, 2.8f) + "wait 3; " + Charge + "wait 1.5; " + Hit(2) + "click UseHealth; " + Hit(9);
         string shown = HostRun.Play(HostRun.NewPrefs(), (Menu + pad + mob + mobs + boss + "wait 6; click MessageOk; wait 11; screen; click Revive_Background; wait 8; " + Store).Replace("click", "screen; click"));
         string[] s = shown.Split("scene: ");
         Assert.DoesNotContain("Error", shown);
