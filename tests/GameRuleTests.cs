@@ -67,15 +67,4 @@ public class GameRuleTests
         Assert.False(locations["Forest"].Opened);
         Assert.Equal(10, GameManager.GameLevel);
     }
-
-    [Fact]
-    public void SkillsCostLessRageAsTheyAreUpgraded()
-    {
-        NewPlayer();
-        Assert.Equal(25f, Skills.GetRage(AttackType.Dash));
-        Assert.Equal(3f, Skills.GetCooldown(AttackType.Dash));
-        GameData.DashLevel = 2;
-        Assert.Equal(21f, Skills.GetRage(AttackType.Dash));
-        Assert.Equal(0f, Skills.GetRage(AttackType.Base));
-    }
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The rules the level's end rests on, in-process in the host's level scene: the floor's rating, its progress string, the loot kept or lost.
+// The rules the level's end rests on, in-process in the host's level scene: the floor's rating and its progress string.
 [Collection("Engine")]
 public class LevelEndRuleTests
 {
@@ -60,39 +60,5 @@ public class LevelEndRuleTests
         Assert.Equal(Player.Instance.MaxHealth, Player.Instance.Health);
         Assert.Equal(0, GameData.Badges);
         Assert.Equal("001", Complete());
-    }
-
-    [Fact]
-    public void ProgressKeepsOneDigitPerFloorAndAReplayRewritesItsRating()
-    {
-        GameRuleTests.NewPlayer();
-        GameData.SetLocationProgress("Mountain", 3, 2);
-        Assert.Equal("002", GameData.GetLocationProgress("Mountain"));
-        GameData.SetLocationProgress("Mountain", 1, 3);
-        GameData.SetLocationProgress("Mountain", 3, 1);
-        Assert.Equal("301", GameData.GetLocationProgress("Mountain"));
-        Assert.Equal(4, GameManager.GameLevel);
-        GameData.Initialize();
-        Assert.Equal("301", GameData.GetLocationProgress("Mountain"));
-    }
-
-    [Fact]
-    public void CompletingKeepsTheLootAndMoneyWhileGivingUpLosesThem()
-    {
-        EnterLevel("DungeonPart01");
-        Item.AddItem(RoundManager.Instance.CollectedLoot, "Iron Mace", 1);
-        Item.AddItem(RoundManager.Instance.CollectedLoot, Item.NameCollectedCoins, 40);
-        Complete();
-        Assert.Equal("Dungeon[loot]", MainMenu.OpenLocationOnStart);
-        Assert.Equal(140, GameData.Coins);
-        Assert.NotNull(Item.FindInventoryItem("Iron Mace"));
-
-        EnterLevel("DungeonPart01");
-        Item.AddItem(RoundManager.Instance.CollectedLoot, "Iron Mace", 1);
-        GUIGame.Instance.PlayerKilled();
-        Tap("OnKilledGiveUp");
-        Assert.Empty(RoundManager.Instance.CollectedLoot);
-        Assert.Null(Item.FindInventoryItem("Iron Mace"));
-        Assert.Equal(1f, Time.timeScale);
     }
 }

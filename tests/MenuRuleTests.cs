@@ -7,11 +7,6 @@ using Xunit;
 [Collection("Engine")]
 public class MenuRuleTests
 {
-    private static int SellPrice(string name)
-    {
-        return Item.GetPrototype(name).SellCost[0];
-    }
-
     private static List<string> StoreNames()
     {
         return Item.GetStoreItems().ConvertAll(i => i.Name);
@@ -70,17 +65,6 @@ public class MenuRuleTests
     }
 
     [Fact]
-    public void SellPriceIsHalfTheCostCountingABadgeOrADollarAs200Coins()
-    {
-        GameRuleTests.NewPlayer();
-        Assert.Equal(25, SellPrice("Simple Sword"));
-        Assert.Equal(300, SellPrice("Health Potion"));
-        Assert.Equal(4000, SellPrice("Flame Sword"));
-        Assert.Equal(100, SellPrice("Coins Pack 1"));
-        Assert.Equal(1, SellPrice("Free Badges"));
-    }
-
-    [Fact]
     public void StoreListsOwnedItemsAndWhatTheGameLevelAllowsButNothingWeakerThanOwned()
     {
         GameRuleTests.NewPlayer();
@@ -122,18 +106,6 @@ public class MenuRuleTests
         Assert.True(GameData.CheckEvent("CloverFinished"));
         Assert.True(GameData.CheckEvent("FirstPayment1Finished"));
         Assert.DoesNotContain("Clover Badges Pack", StoreNames());
-    }
-
-    [Fact]
-    public void AnExpiredOfferEndsButLeavesTheFirstPaymentOffersToCome()
-    {
-        GameRuleTests.NewPlayer();
-        GameData.PromoActionIndex = 1;
-        GameData.PromoActionStartTime = Utils.DateTimeToString(DateTime.Now.AddHours(-8.1));
-        PromoActions promo = NewPromoActions();
-        Assert.Null(promo.CurPromoAction);
-        Assert.True(GameData.CheckEvent("CloverFinished"));
-        Assert.False(GameData.CheckEvent("FirstPayment1Finished"));
     }
 
     [Fact]

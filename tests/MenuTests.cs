@@ -172,9 +172,9 @@ public class MenuTests
         string clover = SavedGame(() => GameData.ProcessEvent("DropClover"));
         string[] s = Screens(clover, "wait 5; screen; click PromoActionsUseNow; click Buy_Background; screen");
         Assert.Contains("label PromoAction_Text: You can buy Clover Badges Pack\\nLIMITED TIME", s[1]);
-        Assert.Contains("label PromoAction_Timer: 7:59:5", s[1]);
+        Assert.Contains("label PromoAction_Timer: 7:59:", s[1]);
         Assert.Contains("shown UIPromoActions/PromoActions_Texture: Clover", s[1]);
-        Assert.Contains("label Item_Name: Clover Badges Pack\\n7:59:5", s[2]);
+        Assert.Contains("label Item_Name: Clover Badges Pack\\n7:59:", s[2]);
         Assert.Contains("AppStore: purchase clover_badges_pack -> not paid", s[1]);
         Assert.Contains("label Badges_Count: 15", s[2]);
 

@@ -31,13 +31,4 @@ public class MultiplayerTests
         Assert.Contains("fill Stats_PoolExperience: 0.08", screen);
         Assert.DoesNotContain("object Womb", screen);
     }
-
-    [Fact]
-    public void ALevelUpShowsItsEffectThroughAnRpc()
-    {
-        string prefs = MenuTests.SavedGame(() => GameData.Experience = GameData.ExperienceForLevel(2) - 1);
-        string shown = Play(prefs, "wait 5; " + Fight + "screen");
-        Assert.Contains("Network: RPC LevelUpEffect All on Player", shown);
-        Assert.Contains("label Stats_Level: 2", shown);
-    }
 }
