@@ -1,4 +1,4 @@
-// The level scene, one plain level for any floor name (DungeonPart01 ...): floor, player start, the managers, the camera, the GUIGame
+// The level scene, one plain level for any floor name (DungeonPart01 ...): floor and its walls, player start, the managers, the camera, the GUIGame
 // panel, a camera zone, a billboard, a decoration, barrels, and two spawn activators with doors and waves (no level geometry).
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,6 +23,10 @@ namespace Host
             GameObject floor = Node(null, "Floor", 0f, -0.5f, 10f);
             floor.layer = LayerMask.NameToLayer("Floor");
             floor.AddComponent<BoxCollider>().size = new Vector3(20f, 1f, 60f);
+            Wall(-10.5f, 10f, 1f, 62f);
+            Wall(10.5f, 10f, 1f, 62f);
+            Wall(0f, -20.5f, 20f, 1f);
+            Wall(0f, 40.5f, 20f, 1f);
             Node(null, "PlayerStart", 0f, 0f, -15f);
             Node(null, "Decorations");
             Solid("Pillar", 5f, 4f, false);
@@ -79,6 +83,12 @@ namespace Host
             }
             _Obstacles.Add(go.collider.bounds);
             return go;
+        }
+
+        // An unseen wall along an edge of the floor, outside the path-finding map.
+        private static void Wall(float x, float z, float width, float length)
+        {
+            Node(null, "Wall", x, 2f, z).AddComponent<BoxCollider>().size = new Vector3(width, 4f, length);
         }
 
         private static Door Door(string name, float z, bool opened)

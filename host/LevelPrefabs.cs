@@ -43,8 +43,8 @@ namespace Host
                 Model("Bonuses/" + name);
             }
 
-            Creature("Womb", 1.5f, 1f, "attack");
-            Creature("Archer", 8f, 1f, "shoot");
+            Creature("Womb", 1.5f, 1f, "attack").Zomby = true;
+            Creature("Archer", 8f, 1f, "shoot").Ork = true;
             Creature("Mage", 8f, 4f, "cast").BaseWeapon = WeaponType.Staff;
             Creature("MiniBoss", 1.5f, 40 * Utils.AnimTimeFrame, "miniboss_attack").MiniBoss = true;
             Creature boss = Creature("BigBoss", 1.5f, 2f, "boss_attack");

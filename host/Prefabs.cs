@@ -23,7 +23,7 @@ namespace Host
 
         private static readonly string[] _Weapons =
         {
-            "SimpleSword", "IronMace", "FlameSword_Fire", "KnightSword", "ThunderAxe_TS", "WarHammer", "DragonSword",
+            "SimpleSword", "IronMace", "FlameSword_Fire", "KnightSword", "FrostSword_Ice", "ThunderAxe_TS", "WarHammer", "DragonSword",
         };
 
         private static readonly string[] _Sounds = { "music", "click", "upgrade_ok", "upgrade_failed", "drink" };

@@ -71,10 +71,16 @@ namespace Host
             }
         }
 
-        // NGUI's UICamera: OnPress(true) on touch down, OnPress(false) and OnClick on lift, sent to the collider's object.
+        // NGUI's UICamera: OnPress(true) on touch down, OnPress(false) and OnClick on lift, sent to the collider's object; else a GUILayout button's text.
         private static void Press(string name, bool down, bool up, bool click)
         {
             GameObject button = Engine.SceneObjects().FirstOrDefault(go => go.activeInHierarchy && Named(go.transform, name) && go.collider != null && go.collider.enabled);
+            if (button == null && click && Engine.GuiTexts.Contains(name))
+            {
+                Engine.GuiClick = name; // an OnGUI button: pressed on the next OnGUI
+                Engine.Step();
+                return;
+            }
             if (button == null)
             {
                 Console.WriteLine("no such button: " + name);

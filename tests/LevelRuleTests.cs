@@ -130,6 +130,31 @@ public class LevelRuleTests
     }
 
     [Fact]
+    public void AnIceWeaponsCriticalHitFreezesWithoutDamageAndTheNextHitShattersTheFrozenCreature()
+    {
+        Player player = EnterLevel("DungeonPart01", () =>
+        {
+            Item.FindEquippedItem("Hand").Equipped = false;
+            Item.AddInventoryItem("Frost Sword", 1).Equipped = true;
+        });
+        Assert.NotNull(GameObject.Find("FrostSword_Ice(Clone)"));
+        Creature womb = Spawn("Womb", -10f);
+        womb.Generate("strong", 100, 1);
+        int before = 0;
+        for (int i = 0; i < 200 && !womb.Frozen; i++)
+        {
+            before = womb.Health;
+            DamageSystem.Instance.DoDamage(new DamageSystem.Damage(player, player.Damage, 1f, false, AttackPower.Heavy, false), womb);
+        }
+        Assert.True(womb.Frozen);
+        Assert.Equal(before, womb.Health);
+        Assert.NotNull(GameObject.Find("Frozen(Clone)"));
+        DamageSystem.Instance.DoDamage(new DamageSystem.Damage(player, player.Damage, 1f, false, AttackPower.Heavy, false), womb);
+        Assert.Equal(0, womb.Health);
+        Assert.NotNull(GameObject.Find("FrozenDeath(Clone)"));
+    }
+
+    [Fact]
     public void RouterFindsAWayAroundThePillarOverFreeCellsOnly()
     {
         EnterLevel("DungeonPart01");

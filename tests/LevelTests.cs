@@ -39,13 +39,16 @@ public class LevelTests
     [Fact]
     public void TheJoystickMovesThePlayerAndACameraZoneMovesTheCameraBack()
     {
-        string[] s = Screens(null, EnterFloor + Move(-100, 0, 2f) + "wait 0.5; screen; " + Move(0, 100, 2.5f) + "wait 2; screen");
+        string[] s = Screens(null, EnterFloor + Move(-100, 0, 2f) + "wait 0.5; screen; " + Move(0, 100, 2.5f) + "wait 2; screen; " + Move(-100, 0, 5f) + "screen");
         Assert.True(At(s[1], "Player")[0] < -4f);
         Assert.NotEqual(-3.5f, At(s[1], "Decoration")[0]);
         Assert.DoesNotContain("Billboard", s[1]);
         Assert.True(At(s[2], "Player")[2] > -10f);
         // In the zone the camera stands further back, and the billboard it now reaches turns to it.
         Assert.Contains("object Billboard at (4.0, 1.0, 5.0) turned", s[2]);
+        // The wall along the floor's left edge stops him.
+        Assert.InRange(At(s[3], "Player")[0], -9.6f, -9f);
+        Assert.Equal(0f, At(s[3], "Player")[1]);
     }
 
     [Fact]
@@ -83,7 +86,8 @@ public class LevelTests
     [Fact]
     public void KilledCreatureGivesExperienceDiesAndDrops()
     {
-        string[] s = Screens(null, Fight + "wait 2.5; screen; wait 3.5; screen; wait 5; screen", 5);
+        string[] s = Screens(null, Fight + "wait 2.5; screen; wait 3.5; screen; wait 5; screen; release BaseAttack; click Pause; click MainMenu; click KilledGiveUp; wait 4; "
+            + "click UIFloors/Back; wait 1; click LocationsBack; wait 2; click Quests; screen", 5);
         Assert.Contains("fill LifeBar_Bar: 0.82", s[2]);
         Assert.Contains("fill Stats_PoolHealth: 0.86", s[3]);
         Assert.Contains("label XP_Text: +5", s[3]);
@@ -92,6 +96,8 @@ public class LevelTests
         Assert.Contains("object Coins(Clone)", s[4]);
         Assert.Contains("object Destroy(Clone)", s[4]);
         Assert.DoesNotContain("object Womb", s[4]);
+        // The Womb is a zombie: the zombie and ork quest counts it.
+        Assert.Contains("label Quest_DescriptionText: Kill 10 zombies and 10 orks\nlabel Quest_ProgressText: 1/20", s[5].Replace("\r", string.Empty));
     }
 
     [Fact]

@@ -13,6 +13,7 @@ namespace UnityEngine
         public static string PrefsFolder = Directory.GetCurrentDirectory();
         public static Action<string> DefaultScene;
         public static readonly List<string> GuiTexts = new List<string>();
+        public static string GuiClick;
 
         internal class PendingInvoke
         {

@@ -1,4 +1,5 @@
-// Stand-in for Unity's immediate-mode GUI (UnityEngine): GUI, GUILayout, GUIStyle, Font; texts are recorded in Engine.GuiTexts.
+// Stand-in for Unity's immediate-mode GUI (UnityEngine): GUI, GUILayout, GUIStyle, Font; texts are recorded in Engine.GuiTexts;
+// a button returns true once when the host clicks its text (Engine.GuiClick).
 namespace UnityEngine
 {
     public enum TextAnchor
@@ -40,7 +41,12 @@ namespace UnityEngine
         public static bool Button(string text, params GUILayoutOption[] options)
         {
             Engine.GuiTexts.Add(text);
-            return false;
+            if (text != Engine.GuiClick)
+            {
+                return false;
+            }
+            Engine.GuiClick = null;
+            return true;
         }
 
         public static void BeginHorizontal(params GUILayoutOption[] options)
