@@ -55,7 +55,7 @@ public class LevelEndRuleTests
 
         EnterLevel("DungeonPart03");
         Player.Instance.Health = 0;
-        Run(1f);
+        Run(2f); // the death clip (1.5 s), then the killed panel
         Tap("OnKilledRevive");
         Assert.Equal(Player.Instance.MaxHealth, Player.Instance.Health);
         Assert.Equal(0, GameData.Badges);

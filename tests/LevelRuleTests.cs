@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -213,13 +214,18 @@ public class LevelRuleTests
     [Fact]
     public void TheBigBossHitsWithItsGroundEffectAndBossesDropBadgesOncePerSpawnAndIngots()
     {
+        // On a comma-decimal system too the data's numbers read as written: the boss's slow motion is 0.3.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         Player player = EnterLevel("DungeonPart03");
         Creature boss = Spawn("BigBoss", -12f);
         for (int i = 0; i < 100 && GameObject.Find("BossGround(Clone)") == null; i++)
         {
             Run(0.1f);
         }
+        CultureInfo.CurrentCulture = culture;
         Assert.NotNull(GameObject.Find("BossGround(Clone)"));
+        Assert.Equal(0.3f, Time.timeScale, 3);
         Run(0.3f);
         Assert.True(player.Health < player.MaxHealth);
         Kill(boss);

@@ -159,11 +159,11 @@ public class MenuTests
         string[] first = Screens(prefs, Start + "click Settings; screen; click SettingsMusic; click SettingsSound; click SettingsNotification; click SettingsFeedback");
         string[] second = Screens(prefs, "wait 5; click Settings; screen");
         Assert.Contains("shown SettingsMusic/Music_On\n", first[1]);
-        Assert.Contains("shown SettingsNotification/Notification_On: Notification_Off", first[1]);
+        Assert.Contains("shown SettingsNotification/Notification_On\n", first[1]);
         Assert.Contains("OpenURL: mailto:support@studio.example", first[1]);
         Assert.Contains("shown SettingsMusic/Music_On: Music_Off", second[1]);
         Assert.Contains("shown SettingsSound/Sound_On: Sound_Off", second[1]);
-        Assert.Contains("shown SettingsNotification/Notification_On\n", second[1]);
+        Assert.Contains("shown SettingsNotification/Notification_On: Notification_Off", second[1]);
     }
 
     [Fact]
@@ -177,6 +177,12 @@ public class MenuTests
         Assert.Contains("label Item_Name: Clover Badges Pack\\n7:59:", s[2]);
         Assert.Contains("AppStore: purchase clover_badges_pack -> not paid", s[1]);
         Assert.Contains("label Badges_Count: 15", s[2]);
+
+        // Back from a floor the offer shows over the floors once; from its store the floors' Skills button is there again.
+        s = Screens(clover, "wait 5; click PromoActionsClose; click Menu_Play; wait 2; click Dungeon_Active; click 0/Floor_Unlocked; wait 4; "
+            + "click Pause; click MainMenu; click KilledGiveUp; wait 6; screen; click PromoActionsUseNow; click UIStore/Back; click UIFloors/Skills; screen");
+        Assert.Contains("shown UIPromoActions/PromoActions_Texture: Clover", s[1]);
+        Assert.Contains("shown Skills_Dash1/Skills_Dash1_Unlocked", s[2]);
 
         string expired = SavedGame(() =>
         {

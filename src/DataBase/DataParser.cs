@@ -63,8 +63,8 @@ public class DataParser : MonoBehaviour
 			foreach (XmlNode hitNode in hits)
 			{
 				string[] frames = AttributeString(hitNode.Attributes["Frames"]).Split(new char[] { '-' });
-				float start = float.Parse(frames[0]) * Utils.AnimTimeFrame;
-				float end = float.Parse(frames[1]) * Utils.AnimTimeFrame;
+				float start = float.Parse(frames[0], System.Globalization.CultureInfo.InvariantCulture) * Utils.AnimTimeFrame;
+				float end = float.Parse(frames[1], System.Globalization.CultureInfo.InvariantCulture) * Utils.AnimTimeFrame;
 				AttackPower power = (AttackPower)System.Enum.Parse(typeof(AttackPower), AttributeString(hitNode.Attributes["Power"]), true);
 				bool isFoot = AttributeBool(hitNode.Attributes["IsFoot"]);
 				string shoot = AttributeString(hitNode.Attributes["Shoot"]);
@@ -77,8 +77,8 @@ public class DataParser : MonoBehaviour
 			foreach (XmlNode effectNode in effects)
 			{
 				string[] frames = AttributeString(effectNode.Attributes["Frames"]).Split(new char[] { '-' });
-				float start = float.Parse(frames[0]) * Utils.AnimTimeFrame;
-				float end = float.Parse(frames[1]) * Utils.AnimTimeFrame;
+				float start = float.Parse(frames[0], System.Globalization.CultureInfo.InvariantCulture) * Utils.AnimTimeFrame;
+				float end = float.Parse(frames[1], System.Globalization.CultureInfo.InvariantCulture) * Utils.AnimTimeFrame;
 				string name = AttributeString(effectNode.Attributes["Name"]);
 				string[] nodes = AttributeString(effectNode.Attributes["Node"]).Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
 				string[] weapons = null;
@@ -262,7 +262,7 @@ public class DataParser : MonoBehaviour
 	
 	private string AttributeString(XmlAttribute attribute)
 	{
-		return attribute != null ? attribute.InnerXml.Replace("\\n", "\n") : string.Empty;
+		return attribute != null ? attribute.Value.Replace("\\n", "\n") : string.Empty;
 	}
 
 	private int AttributeInt(XmlAttribute attribute)
@@ -272,7 +272,7 @@ public class DataParser : MonoBehaviour
 
 	private float AttributeFloat(XmlAttribute attribute)
 	{
-		return attribute != null ? float.Parse(attribute.InnerXml) : 0f;
+		return attribute != null ? float.Parse(attribute.InnerXml, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 	}
 
 	private bool AttributeBool(XmlAttribute attribute)

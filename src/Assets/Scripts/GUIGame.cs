@@ -889,6 +889,8 @@ public class GUIGame : MonoBehaviour
             Utils.FindNode(_KilledPanel.transform, "Lose_Text1").GetComponent<UILabel>().text = hasLoot ? "If you don't revive you will lose:" : string.Empty;
             Utils.FindNode(_KilledPanel.transform, "Revive_Background").GetComponent<GUIEvent>().Method = "OnKilledRevive";
             Utils.FindNode(_KilledPanel.transform, "Revive_Text").GetComponent<UILabel>().text = "Revive";
+            Utils.FindNode(_KilledPanel.transform, "Revive_Badges").gameObject.SetActive(true);
+            Utils.FindNode(_KilledPanel.transform, "Revive_BadgesCount").gameObject.SetActive(true);
         }
         else if (showBack)
         {
@@ -938,9 +940,11 @@ public class GUIGame : MonoBehaviour
         _FloorRate = Mathf.Min(1, _FloorRate);
         Player.Instance.Respawn();
         float time = Time.realtimeSinceStartup;
-        while (Time.timeScale != _TimeScaleBeforePause)
+        float timeScale = _TimeScaleBeforePause;
+        while (Time.timeScale != timeScale)
         {
-            Utils.SetTimeScale(Mathf.MoveTowards(Time.timeScale, _TimeScaleBeforePause, (Time.realtimeSinceStartup - time) * 0.5f));
+            if (!_PausePanel.activeInHierarchy)
+                Utils.SetTimeScale(Mathf.MoveTowards(Time.timeScale, timeScale, (Time.realtimeSinceStartup - time) * 0.5f));
             time = Time.realtimeSinceStartup;
             yield return new WaitForEndOfFrame();
         }

@@ -2277,8 +2277,8 @@ public class MainMenu : MonoBehaviour
         UIPromoActions.SetActive(false);
         if (UIFloors.activeInHierarchy)
         {
-            Utils.FindNode(UIFloors.transform, "Store").gameObject.SetActive(false);
-            Utils.FindNode(UIFloors.transform, "Skills").gameObject.SetActive(false);
+            Utils.FindNode(UIFloors.transform, "Store").gameObject.SetActive(true);
+            Utils.FindNode(UIFloors.transform, "Skills").gameObject.SetActive(true);
         }
 
         PromoActions.PromoAction curAction = PromoActions.Instance.CurPromoAction;

@@ -230,7 +230,7 @@ public class Player : Mobile
 				Instantiate(EffectStep, _TransformFootR.position, _TransformFootR.rotation);
 				_NextEffectStepR = Time.time + 0.3f;
 			}
-			if(_NextEffectStepL < Time.time && _TransformFootL.position.y < 0.11f)
+			if(_NextEffectStepL < Time.time && _TransformFootL.position.y - _TransformPosition.position.y < 0.11f)
 			{
 				Instantiate(EffectStep, _TransformFootL.position, _TransformFootL.rotation);
 				_NextEffectStepL = Time.time + 0.3f;

@@ -182,14 +182,14 @@ public class Animator : MonoBehaviour
 		{
 			float power = 1.0f;
 			if (e.EffectNodes.Length > 0)
-				power = float.Parse(e.EffectNodes[0]);
+				power = float.Parse(e.EffectNodes[0], System.Globalization.CultureInfo.InvariantCulture);
 			CameraControl.Instance.BeginQuakeEffect((e.EndTime - e.StartTime) / animData.Speed, power);
 			yield break;
 		}
 
 		if (e.EffectName == "SlowMo")
 		{
-			CameraControl.Instance.SlowMotion(float.Parse(e.EffectNodes[0]), (e.EndTime - e.StartTime) / animData.Speed);
+			CameraControl.Instance.SlowMotion(float.Parse(e.EffectNodes[0], System.Globalization.CultureInfo.InvariantCulture), (e.EndTime - e.StartTime) / animData.Speed);
 			yield break;
 		}
 

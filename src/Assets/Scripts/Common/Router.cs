@@ -104,7 +104,7 @@ public class PFSMap
 
     public Vector3 GetCoord( CellID cell )
     {
-        return new Vector3( cell.X * _CellSizeX + 0.5f, 0, cell.Y * _CellSizeY + 0.5f );
+        return new Vector3( (cell.X + 0.5f) * _CellSizeX, 0, (cell.Y + 0.5f) * _CellSizeY );
     }
 
 

@@ -638,12 +638,14 @@ public class Mobile : MonoBehaviour
         var rot = transform.rotation;
         stream.Serialize(ref pos);
         stream.Serialize(ref rot);
-        stream.Serialize(ref _Health);
+        var health = _Health;
+        stream.Serialize(ref health);
         
         if (stream.isReading)
         {
             transform.position = pos;
             transform.rotation = rot;
+            Health = health;
         }
     }
 }

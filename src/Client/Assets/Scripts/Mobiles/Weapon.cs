@@ -427,7 +427,7 @@ public class Weapon
             Debug.Log("Wrong shoot data for " + _Owner.name + ": " + shootData);
             return;
         }
-        Transform shootPoint = _AttackPoints[0];
+        Transform shootPoint = _AttackPoints.Count > 0 ? _AttackPoints[0] : null;
         if (data[0].Length > 0)
             shootPoint = Utils.FindNode(_Owner.transform, data[0]);
 

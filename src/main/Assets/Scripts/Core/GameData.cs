@@ -296,6 +296,7 @@ public static class GameData {
 			Level = 1;
 			Experience = ExperienceForLevel(Level);
 			PlayerCharacter = "HumanFemale";
+			Notification = true;
 			_Coins = _Badges = 0;
 			ModifyMoney(100, 15, "Initial");
 			
@@ -346,7 +347,7 @@ public static class GameData {
 			else if (value is string) field.SetValue(null, PlayerPrefsObscured.GetString(name, string.Empty));
 			else if (value is int) field.SetValue(null, PlayerPrefsObscured.GetInt(name, 0));
 			else if (value is float) field.SetValue(null, PlayerPrefsObscured.GetFloat(name, 0f));
-			else if (value is bool) field.SetValue(null, PlayerPrefsObscured.GetInt(name, 0) != 0);
+			else if (value is bool) field.SetValue(null, PlayerPrefsObscured.GetInt(name, (bool)value ? 1 : 0) != 0);
 			else Debug.Log("Wrong type '"+name+"' for load!");
 		}
 	}
