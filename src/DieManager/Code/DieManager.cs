@@ -59,8 +59,8 @@ public class DieManager : MonoBehaviour
         }
         else if (ragdollResource != null)
         {
-            bool burntFire = (Random.value < 0.5f);
-            if (burntFire)
+            bool dropWeapons = (Random.value < 0.5f);
+            if (dropWeapons)
             {
                 foreach (var one in _WeaponModels)
                 {
@@ -81,7 +81,7 @@ public class DieManager : MonoBehaviour
             }
             _Ragdoll = (GameObject)Instantiate(ragdollResource, transform.position, transform.rotation);
             _Ragdoll.name = name + "(Ragdoll)";
-            Weapon.DestroyAttackPoints(_Ragdoll.transform, burntFire);
+            Weapon.DestroyAttackPoints(_Ragdoll.transform, dropWeapons);
 
             Vector3 velocity = Vector3.zero;
             if (rigidbody != null)
@@ -111,7 +111,7 @@ public class DieManager : MonoBehaviour
             Invoke("PlayDeadSound", 2.0f);
         }
 
-        ((CharacterController)GetComponent<CharacterController>()).enabled = false;
+        GetComponent<CharacterController>().enabled = false;
 
         GenerateBonus();
     }
@@ -130,14 +130,14 @@ public class DieManager : MonoBehaviour
 
             Transform trans = _Ragdoll != null ? _Ragdoll.transform : _Owner.TransformPosition;
 
-            GameObject iceDestroyPrefab = (GameObject)Instantiate(
+            GameObject destroyEffect = (GameObject)Instantiate(
                 Resources.Load("Effects/Destroy", typeof(GameObject)));
-            iceDestroyPrefab.transform.position = new Vector3(trans.position.x, trans.position.y + 0.2f, trans.position.z);
+            destroyEffect.transform.position = new Vector3(trans.position.x, trans.position.y + 0.2f, trans.position.z);
 
-            GameObject soulDestroyPrefab = (GameObject)Instantiate(
+            GameObject soulEffect = (GameObject)Instantiate(
                 Resources.Load("Effects/Destroy Soul", typeof(GameObject)));
-            soulDestroyPrefab.transform.position = new Vector3(iceDestroyPrefab.transform.position.x,
-                iceDestroyPrefab.transform.position.y, iceDestroyPrefab.transform.position.z);
+            soulEffect.transform.position = new Vector3(destroyEffect.transform.position.x,
+                destroyEffect.transform.position.y, destroyEffect.transform.position.z);
 
         }
 

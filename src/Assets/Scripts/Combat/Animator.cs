@@ -74,12 +74,12 @@ public class Animator : MonoBehaviour
 
 	public float PlayHit(int num)
 	{
-		int hitsCount = num;
-		if (hitsCount >= DefDescr.HitNames.Length)
-			hitsCount = DefDescr.HitNames.Length - 1;
+		int index = num;
+		if (index >= DefDescr.HitNames.Length)
+			index = DefDescr.HitNames.Length - 1;
 
-		if (hitsCount >= 0 && _Animation[DefDescr.HitNames[hitsCount]] != null)
-			return PlayAnim(DefDescr.HitNames[hitsCount], true);
+		if (index >= 0 && _Animation[DefDescr.HitNames[index]] != null)
+			return PlayAnim(DefDescr.HitNames[index], true);
 
 		return 0;
 	}

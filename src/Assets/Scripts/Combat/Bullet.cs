@@ -71,16 +71,16 @@ public class Bullet
 				_SpeedVector = ((_Target.Position + _TargetOffset) - _Model.transform.position).normalized;
 			
 			Vector3 prevPos = _Model.transform.position;
-			float timeoutStep = _Speed * Time.deltaTime;
-			_Model.transform.position += _SpeedVector * timeoutStep;
+			float step = _Speed * Time.deltaTime;
+			_Model.transform.position += _SpeedVector * step;
 			
 			if (_Target == null)
 			{
-				if (timeoutStep > 0)
+				if (step > 0)
 				{
 					int layerMask = (1 << LayerMask.NameToLayer("Player"));
 					RaycastHit outHit;
-					if (Physics.Raycast(prevPos, _SpeedVector, out outHit, timeoutStep, layerMask))
+					if (Physics.Raycast(prevPos, _SpeedVector, out outHit, step, layerMask))
 						hit = outHit.transform.gameObject;
 				}
 			}

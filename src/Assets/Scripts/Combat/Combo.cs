@@ -96,9 +96,7 @@ public class UnitCombo
 	
 	public float GetTimeoutEnd(int index, Player player)
 	{
-		float timeout = 0;
-		timeout += _ListAttack[index].GetTimeoutEnd(player);
-		return timeout;
+		return _ListAttack[index].GetTimeoutEnd(player);
 	}
 
 	public int GetIndex(float time, Player player)

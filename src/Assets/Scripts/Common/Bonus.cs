@@ -29,8 +29,8 @@ public class Bonus : MonoBehaviour
         }
         pos = hit.point;
 
-        GameObject objp = (GameObject)Resources.Load(_Prefabs[(int)reward * 3]);
-        GameObject obj = (GameObject)Instantiate(objp, pos, objp.transform.rotation);
+        GameObject prefab = (GameObject)Resources.Load(_Prefabs[(int)reward * 3]);
+        GameObject obj = (GameObject)Instantiate(prefab, pos, prefab.transform.rotation);
         if (obj.GetComponent<Bonus>() == null)
         {
             obj.AddComponent<Bonus>();
@@ -42,8 +42,8 @@ public class Bonus : MonoBehaviour
 
         if (_Prefabs[(int)reward * 3 + 1] != null)
         {
-            GameObject fxObjp = (GameObject)Resources.Load(_Prefabs[(int)reward * 3 + 1]);
-            GameObject fxObj = (GameObject)Instantiate(fxObjp, pos, fxObjp.transform.rotation);
+            GameObject fxPrefab = (GameObject)Resources.Load(_Prefabs[(int)reward * 3 + 1]);
+            GameObject fxObj = (GameObject)Instantiate(fxPrefab, pos, fxPrefab.transform.rotation);
             fxObj.transform.parent = obj.transform;
         }
     }
@@ -185,8 +185,8 @@ public class Bonus : MonoBehaviour
 
             if (_Prefabs[(int)BonusReward * 3 + 2] != null)
             {
-                GameObject endFxObjp = (GameObject)Resources.Load(_Prefabs[(int)BonusReward * 3 + 2]);
-                Instantiate(endFxObjp, transform.position + Vector3.up * 0.2f, endFxObjp.transform.rotation);
+                GameObject endFxPrefab = (GameObject)Resources.Load(_Prefabs[(int)BonusReward * 3 + 2]);
+                Instantiate(endFxPrefab, transform.position + Vector3.up * 0.2f, endFxPrefab.transform.rotation);
             }
 
             Destroy(gameObject);

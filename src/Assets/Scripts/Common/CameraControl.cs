@@ -28,9 +28,9 @@ public class CameraControl : MonoBehaviour
 
     CameraEffect _Effect;
 
-    float _DistLen = 2;
+    float _QuakeLength = 2;
     float _QuakePower = 1;
-    float _DistTime = 0;
+    float _QuakeEndTime = 0;
 
     void Awake()
     {
@@ -101,11 +101,11 @@ public class CameraControl : MonoBehaviour
 
             if ((_Effect & CameraEffect.Quake) != 0)
             {
-                if (Time.realtimeSinceStartup < _DistTime)
+                if (Time.realtimeSinceStartup < _QuakeEndTime)
                 {
                     Vector3 v = UnityEngine.Random.insideUnitSphere;
                     v = Vector3.Scale(v, new Vector3(0.1f, 0.2f, 0.1f) * _QuakePower);
-                    transform.position += v * (_DistTime - Time.realtimeSinceStartup) / _DistLen;
+                    transform.position += v * (_QuakeEndTime - Time.realtimeSinceStartup) / _QuakeLength;
                 }
                 else
                 {
@@ -121,14 +121,14 @@ public class CameraControl : MonoBehaviour
         }
     }
 
-    public void BeginQuakeEffect(float distLen, float power)
+    public void BeginQuakeEffect(float length, float power)
     {
         if ((_Effect & CameraEffect.Quake) == 0)
         {
             _Effect |= CameraEffect.Quake;
             _QuakePower = power;
-            _DistLen = distLen;
-            _DistTime = Time.realtimeSinceStartup + distLen;
+            _QuakeLength = length;
+            _QuakeEndTime = Time.realtimeSinceStartup + length;
         }
     }
 

@@ -41,15 +41,15 @@ public class LevelEffects : MonoBehaviour
 	{		
 		if(_ListGoundEffectDestroy.Count > 0)
 		{
-			for(int INDEX = _ListGoundEffectDestroy.Count-1; INDEX >=0 ; INDEX--)
+			for(int i = _ListGoundEffectDestroy.Count-1; i >=0 ; i--)
 			{
-				GameObject go = _ListGoundEffectDestroy[INDEX];
+				GameObject go = _ListGoundEffectDestroy[i];
 				Color color = go.GetComponent<MeshRenderer>().material.color;
 				color.a -= 0.01f;
 
 				if(color.a <= 0.0f)
 				{
-					_ListGoundEffectDestroy.RemoveAt(INDEX);
+					_ListGoundEffectDestroy.RemoveAt(i);
 					Destroy(go);
 				}
 				else
