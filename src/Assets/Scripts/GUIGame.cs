@@ -259,7 +259,7 @@ public class GUIGame : MonoBehaviour
                 float a = Vector3.Angle(Vector3.up, dir);
                 if (Mathf.Sign(pos.x - _MoveCenter.x) > 0.0f)
                     a = 360.0f - a;
-                float an = (float)a * 0.0174532924f;
+                float an = a * Mathf.Deg2Rad;
                 float px = vec.x * Mathf.Cos(an) - vec.z * Mathf.Sin(an);
                 float pz = vec.x * Mathf.Sin(an) + vec.z * Mathf.Cos(an);
                 vec.x = px;
@@ -398,32 +398,32 @@ public class GUIGame : MonoBehaviour
     public void CreateSkillButtonEffect(Transform node)
     {
         GameObject prefab = (GameObject)Resources.Load("Effects/ButtonGlow");
-        GameObject button = (GameObject)Instantiate(prefab);
-        button.transform.parent = node;
-        button.transform.localPosition = new Vector3(0, 0, -1);
-        button.transform.localRotation = Quaternion.identity;
+        GameObject glow = (GameObject)Instantiate(prefab);
+        glow.transform.parent = node;
+        glow.transform.localPosition = new Vector3(0, 0, -1);
+        glow.transform.localRotation = Quaternion.identity;
     }
 
     public UISprite CreateLifeBar()
     {
-        GameObject prefab = (GameObject)Instantiate(_LifeBar);
-        Utils.SetActiveRecursively(prefab, true);
-        prefab.transform.parent = _LifeBar.transform.parent;
-        prefab.transform.localPosition = _LifeBar.transform.localPosition;
-        prefab.transform.localRotation = _LifeBar.transform.localRotation;
-        prefab.transform.localScale = _LifeBar.transform.localScale;
-        return Utils.FindNode(prefab.transform, "LifeBar_Bar").GetComponent<UISprite>();
+        GameObject lifeBar = (GameObject)Instantiate(_LifeBar);
+        Utils.SetActiveRecursively(lifeBar, true);
+        lifeBar.transform.parent = _LifeBar.transform.parent;
+        lifeBar.transform.localPosition = _LifeBar.transform.localPosition;
+        lifeBar.transform.localRotation = _LifeBar.transform.localRotation;
+        lifeBar.transform.localScale = _LifeBar.transform.localScale;
+        return Utils.FindNode(lifeBar.transform, "LifeBar_Bar").GetComponent<UISprite>();
     }
 
     public UISprite CreateEnemyIndicator()
     {
-        GameObject prefab = (GameObject)Instantiate(_EnemyIndicator);
-        Utils.SetActiveRecursively(prefab, true);
-        prefab.transform.parent = _EnemyIndicator.transform.parent;
-        prefab.transform.localPosition = _EnemyIndicator.transform.localPosition;
-        prefab.transform.localRotation = _EnemyIndicator.transform.localRotation;
-        prefab.transform.localScale = _EnemyIndicator.transform.localScale;
-        return Utils.FindNode(prefab.transform, "EnemyIndicator_Background").GetComponent<UISprite>();
+        GameObject indicator = (GameObject)Instantiate(_EnemyIndicator);
+        Utils.SetActiveRecursively(indicator, true);
+        indicator.transform.parent = _EnemyIndicator.transform.parent;
+        indicator.transform.localPosition = _EnemyIndicator.transform.localPosition;
+        indicator.transform.localRotation = _EnemyIndicator.transform.localRotation;
+        indicator.transform.localScale = _EnemyIndicator.transform.localScale;
+        return Utils.FindNode(indicator.transform, "EnemyIndicator_Background").GetComponent<UISprite>();
     }
 
     public void ComboHit()
@@ -866,15 +866,15 @@ public class GUIGame : MonoBehaviour
             }
             foreach (Item item in RoundManager.Instance.CollectedLoot)
             {
-                GameObject prefab = (GameObject)Instantiate(transformPrototype.gameObject);
-                Utils.SetActiveRecursively(prefab, true);
-                prefab.GetComponentInChildren<UILabel>().text = item.Count > 1 ? "x" + item.Count : string.Empty;
-                item.SetPicture(prefab.GetComponentInChildren<UISprite>());
-                prefab.name = string.Empty + grid.childCount;
-                prefab.transform.parent = grid;
-                prefab.transform.localPosition = grid.localPosition;
-                prefab.transform.localRotation = grid.localRotation;
-                prefab.transform.localScale = grid.localScale;
+                GameObject slot = (GameObject)Instantiate(transformPrototype.gameObject);
+                Utils.SetActiveRecursively(slot, true);
+                slot.GetComponentInChildren<UILabel>().text = item.Count > 1 ? "x" + item.Count : string.Empty;
+                item.SetPicture(slot.GetComponentInChildren<UISprite>());
+                slot.name = string.Empty + grid.childCount;
+                slot.transform.parent = grid;
+                slot.transform.localPosition = grid.localPosition;
+                slot.transform.localRotation = grid.localRotation;
+                slot.transform.localScale = grid.localScale;
             }
             transformPrototype.gameObject.SetActive(false);
             grid.GetComponent<UIGrid>().Reposition();

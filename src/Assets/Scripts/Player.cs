@@ -107,8 +107,8 @@ public class Player : Mobile
 			Sound.DeathVoice = Utils.SubArray<AudioClip>(Sound.DeathVoice, 0, 0);
 		}
 
-		GameObject goPrefabS = (GameObject)Resources.Load("Effects/ShadowProjector");
-		GameObject shadow = (GameObject)Instantiate(goPrefabS, transform.position + Vector3.down * 3f, goPrefabS.transform.rotation);
+		GameObject shadowPrefab = (GameObject)Resources.Load("Effects/ShadowProjector");
+		GameObject shadow = (GameObject)Instantiate(shadowPrefab, transform.position + Vector3.down * 3f, shadowPrefab.transform.rotation);
 		shadow.transform.parent = Utils.FindNode(transform, "Shadow");
 
 		Utils.SetLayer(transform, LayerMask.NameToLayer("Player"));
@@ -309,7 +309,7 @@ public class Player : Mobile
 			transform.rotation = _TargetRot;
 	}
 
-	public Mobile FindNearEnemyForDirection(float minAngle, float dist)
+	public Mobile FindNearEnemyForDirection(float maxAngle, float dist)
 	{
 		Vector3 look = transform.forward;
 
@@ -325,7 +325,7 @@ public class Player : Mobile
 
 			Vector3 dir = (cr.Position - Position).normalized;
 			float angle = Mathf.Abs(Vector3.Angle(look, dir));
-			if(angle <= minAngle && angle < nearestAngle)
+			if(angle <= maxAngle && angle < nearestAngle)
 			{
 				nearestAngle = angle;
 				nearestEnemy = cr;

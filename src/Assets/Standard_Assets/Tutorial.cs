@@ -231,10 +231,9 @@ public class Tutorial: MonoBehaviour
 
         GUIGame.Instance.SetTipMessage("Break the barrel. It may contain items and gold. Items need to be picked.");
 
-        int waitMessage = (int)TutorialMessage.BarrelDestroyed;
         List<Item> replyItem = new List<Item>();
         replyItem.Add(Item.GetPrototype("Barbarian Helmet"));
-        yield return StartCoroutine(WaitMessage((TutorialMessage)waitMessage, replyItem));
+        yield return StartCoroutine(WaitMessage(TutorialMessage.BarrelDestroyed, replyItem));
 
         AppMetr.TrackEvent("tutorial", new Dictionary<string, object>
         {
@@ -316,22 +315,22 @@ public class Tutorial: MonoBehaviour
             });
 
             List<Item> storeItems = Item.GetStoreItems();
-            int barbarianHelmet = -1;
-            int healthPotion = -1;
+            int barbarianHelmetIndex = -1;
+            int healthPotionIndex = -1;
 
             for (int i = 0; i < storeItems.Count; ++i)
             {
                 Item storeItem = storeItems[i];
 
-                if (barbarianHelmet == -1 && storeItem.Name == "Barbarian Helmet" && storeItem.Equipped == false)
+                if (barbarianHelmetIndex == -1 && storeItem.Name == "Barbarian Helmet" && storeItem.Equipped == false)
                 {
-                    barbarianHelmet = i;
+                    barbarianHelmetIndex = i;
                 }
 
-                if (storeItem.Name == "Health Potion") healthPotion = i;
+                if (storeItem.Name == "Health Potion") healthPotionIndex = i;
             }
 
-            mainMenu.SendMessage("ScrollTo", storeItems[barbarianHelmet].Name);
+            mainMenu.SendMessage("ScrollTo", storeItems[barbarianHelmetIndex].Name);
             Utils.EnableColliders(mainMenu.UIStore.transform.root, false);
 
             yield return new WaitForSeconds(2f);
@@ -343,7 +342,7 @@ public class Tutorial: MonoBehaviour
 
             for (int i = 0; i < storeItems.Count; ++i)
             {
-                if (i == barbarianHelmet)
+                if (i == barbarianHelmetIndex)
                 {
                     activateNode = itemsGrid.Find(string.Empty + i);
                 }
@@ -362,7 +361,7 @@ public class Tutorial: MonoBehaviour
                 { "step", "14 EquipHelmet" }
             });
 
-            mainMenu.SendMessage("ScrollTo", storeItems[healthPotion].Name);
+            mainMenu.SendMessage("ScrollTo", storeItems[healthPotionIndex].Name);
             Utils.EnableColliders(mainMenu.UIStore.transform.root, false);
 
             yield return new WaitForSeconds(2f);
@@ -371,7 +370,7 @@ public class Tutorial: MonoBehaviour
             
             for (int i = 0; i < storeItems.Count; ++i)
             {
-                if (i == healthPotion)
+                if (i == healthPotionIndex)
                 {
                     activateNode = itemsGrid.Find(string.Empty + i);
                 }

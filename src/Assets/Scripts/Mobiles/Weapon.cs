@@ -34,7 +34,7 @@ public class Weapon
 	
 	//magus staff
 	private bool _CastLighting;
-	private Material _MageCastTexture;
+	private Material _MageCastMaterial;
 	private float _StartTimeMageCastEffect;
 	private float _StartLightingEffect;
 	private float _NextTimeMageCastEffect;	
@@ -105,24 +105,24 @@ public class Weapon
 	        _MainModel = go;			
 		}
 
-		GameObject GurdyEff;
-		Transform TestEffect;
+		GameObject effect;
+		Transform staffEffectNode;
 		Vector3 effRotationEuler;
 		Quaternion effRotation;
 
 		switch (_Type)
 		{
 			case WeaponType.Staff:
-				GurdyEff = Utils.FindNode(_Owner.Model.transform, "Magus Cast").gameObject;
-				_MeshRenderMageCast = GurdyEff.GetComponent<MeshRenderer>();
+				effect = Utils.FindNode(_Owner.Model.transform, "Magus Cast").gameObject;
+				_MeshRenderMageCast = effect.GetComponent<MeshRenderer>();
 				_MeshRenderMageCast.enabled = false;
-				_MageCastTexture = _MeshRenderMageCast.material;
+				_MageCastMaterial = _MeshRenderMageCast.material;
 				
-				TestEffect = Utils.FindNode(_Owner.Model.transform,"Magus Staff Effect01");
-				if(TestEffect != null)
+				staffEffectNode = Utils.FindNode(_Owner.Model.transform,"Magus Staff Effect01");
+				if(staffEffectNode != null)
 				{
-					GurdyEff = (GameObject)GameObject.Instantiate(_MageStaffEff, TestEffect.position, TestEffect.rotation);
-					GurdyEff.transform.parent = TestEffect;
+					effect = (GameObject)GameObject.Instantiate(_MageStaffEff, staffEffectNode.position, staffEffectNode.rotation);
+					effect.transform.parent = staffEffectNode;
 				}
 				InitMageCastEffect(owner.Model.transform);
 				CreateMageCastEffect();
@@ -319,7 +319,7 @@ public class Weapon
 			Player.Instance.PlayHitAnim(_Owner, AttackPower.Heavy);
 			DamageSystem.Instance.InstantDamage(Player.Instance,_Owner.FullDamage);
 
-			_MageCastTexture.mainTextureOffset = new Vector2(0.0f, 1);
+			_MageCastMaterial.mainTextureOffset = new Vector2(0.0f, 1);
 			_MeshRenderMageCast.enabled = false;
 		}	
 
@@ -339,7 +339,7 @@ public class Weapon
 			if(_MageCastTextureOffset<=32)
 			{		
 				_MageCastTextureOffset++;				
-				_MageCastTexture.mainTextureOffset = new Vector2(0.0f, (32 - _MageCastTextureOffset) * MAGE_CAST_TEXTURE_OFFSET_DELTA);
+				_MageCastMaterial.mainTextureOffset = new Vector2(0.0f, (32 - _MageCastTextureOffset) * MAGE_CAST_TEXTURE_OFFSET_DELTA);
 			}			
 		}		
 	}
@@ -489,8 +489,8 @@ public class Weapon
 		StopCastTargetEffect();
 		DestroyTrailWeaponEffect();
 
-		if(_MageCastTexture != null)
-			_MageCastTexture.mainTextureOffset = new Vector2(0.0f, 1);
+		if(_MageCastMaterial != null)
+			_MageCastMaterial.mainTextureOffset = new Vector2(0.0f, 1);
 
 		if(_MeshRenderMageCast != null)				
 				_MeshRenderMageCast.enabled = false;
