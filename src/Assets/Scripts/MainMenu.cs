@@ -38,7 +38,7 @@ public class MainMenu : MonoBehaviour
     private GameObject _PromoAction;
     private System.Action _AskMenuCallback;
     private Item _ItemInfoItem;
-    private int _ItemInfoPackItem;
+    private int _ItemInfoPackIndex;
     private int[] _UpgradeCostIngots = new int[] { 1, 2, 3, 4, 1, 2, 4, 8, 1, 3, 0, 1, 2, 3, 4, 1, 2, 4, 8, 1, 3, 0, 1, 2, 3, 4, 2, 4, 8, 16, 1, 3, 0 };
 
     private void Awake()
@@ -415,7 +415,7 @@ public class MainMenu : MonoBehaviour
 
         floorButton.parent.GetComponent<UIGrid>().repositionNow = true;
 
-        int itemLevel = info.FloorsCount > 1 ? (info.Difficulty - 1) * 9 + Mathf.Min(locationProgress.Length + 1, 9) : 28;
+        int itemLevel = info.FloorsCount > 1 ? (info.Difficulty - 1) * GameManager.FloorsPerLocation + Mathf.Min(locationProgress.Length + 1, GameManager.FloorsPerLocation) : 28;
         if (info.TutorialLocation)
         {
             itemLevel = 1;
@@ -747,9 +747,9 @@ public class MainMenu : MonoBehaviour
     private void SetUpgradeSlots(Item item, Transform upgradeNode)
     {
         bool upgradableItem = item.Type == "Weapon" || item.Type == "Armor";
-        upgradeNode.Find("Upgrade_Empty").GetComponent<UISprite>().fillAmount = (upgradableItem ? item.UpgradeSlots : 0) / 10.0f;
+        upgradeNode.Find("Upgrade_Empty").GetComponent<UISprite>().fillAmount = (upgradableItem ? item.UpgradeSlots : 0) / (float)Item.MaxUpgradeSlots;
 
-        for (int j = 0; j < 10; j++)
+        for (int j = 0; j < Item.MaxUpgradeSlots; j++)
         {
             int upgradeType = upgradableItem && j < item.Upgrades.Length ? item.Upgrades[j] : 0;
             Item.UpgradeType type = (Item.UpgradeType)upgradeType;
@@ -796,13 +796,13 @@ public class MainMenu : MonoBehaviour
         Transform infoNode = itemNode.Find("Item_Info");
         if (infoNode != null)
         {
-            bool weaponItem = item.Type == "Weapon" || item.Type == "Armor" || item.Type == "ItemPack";
+            bool hasItemInfo = item.Type == "Weapon" || item.Type == "Armor" || item.Type == "ItemPack";
             foreach (Transform node in infoNode)
             {
-                node.GetComponent<UIWidget>().enabled = weaponItem;
+                node.GetComponent<UIWidget>().enabled = hasItemInfo;
                 if (node.GetComponent<GUIEvent>() != null)
                 {
-                    node.GetComponent<GUIEvent>().Inactive = !weaponItem;
+                    node.GetComponent<GUIEvent>().Inactive = !hasItemInfo;
                 }
             }
         }
@@ -874,7 +874,7 @@ public class MainMenu : MonoBehaviour
                     showItemProgress = true;
                     lockedLock.gameObject.SetActive(true);
                     lockedLine.gameObject.SetActive(true);
-                    lockedText.GetComponent<UILabel>().text = "Complete\n\n" + GameManager.Instance.LocationKeys[(item.Level - 2) / 9] + "-" + (((item.Level - 2) % 9) + 1) + "\nto unlock";
+                    lockedText.GetComponent<UILabel>().text = "Complete\n\n" + GameManager.Instance.LocationKeys[(item.Level - 2) / GameManager.FloorsPerLocation] + "-" + (((item.Level - 2) % GameManager.FloorsPerLocation) + 1) + "\nto unlock";
                 }
                 else
                 {
@@ -1112,22 +1112,22 @@ public class MainMenu : MonoBehaviour
 
             if (item.InInventory)
             {
-                bool canEquip = !item.Equipable || item.Equipped;
-                bool canSell = (item.Equipped && item.Type == "Weapon") || (item.Cost[0] == 0 && item.Cost[1] == 0);
-                bool canUpgrade = !item.Upgradable || item.Upgrades.Length >= item.UpgradeSlots;
-                bool canBuy = !item.Stacked || !item.HaveProgressForBuy;
-                bool canDisassemble = item.Equipped || item.Stacked || !item.Upgradable || item.Upgrades.Length == 0;
+                bool equipInactive = !item.Equipable || item.Equipped;
+                bool sellInactive = (item.Equipped && item.Type == "Weapon") || (item.Cost[0] == 0 && item.Cost[1] == 0);
+                bool upgradeInactive = !item.Upgradable || item.Upgrades.Length >= item.UpgradeSlots;
+                bool buyInactive = !item.Stacked || !item.HaveProgressForBuy;
+                bool disassembleInactive = item.Equipped || item.Stacked || !item.Upgradable || item.Upgrades.Length == 0;
 
-                Utils.FindNode(UIStore.transform, "Equip_Background").GetComponent<GUIEvent>().Inactive = canEquip;
-                Utils.FindNode(UIStore.transform, "Sell_Background").GetComponent<GUIEvent>().Inactive = canSell;
-                Utils.FindNode(UIStore.transform, "Upgrade_Background").GetComponent<GUIEvent>().Inactive = canUpgrade;
-                Utils.FindNode(UIStore.transform, "Buy_Background").GetComponent<GUIEvent>().Inactive = canBuy;
-                Utils.FindNode(UIStore.transform, "Disassemble_Background").GetComponent<GUIEvent>().Inactive = canDisassemble;
+                Utils.FindNode(UIStore.transform, "Equip_Background").GetComponent<GUIEvent>().Inactive = equipInactive;
+                Utils.FindNode(UIStore.transform, "Sell_Background").GetComponent<GUIEvent>().Inactive = sellInactive;
+                Utils.FindNode(UIStore.transform, "Upgrade_Background").GetComponent<GUIEvent>().Inactive = upgradeInactive;
+                Utils.FindNode(UIStore.transform, "Buy_Background").GetComponent<GUIEvent>().Inactive = buyInactive;
+                Utils.FindNode(UIStore.transform, "Disassemble_Background").GetComponent<GUIEvent>().Inactive = disassembleInactive;
             }
             else
             {
-                bool canBuy = !item.HaveProgressForBuy;
-                Utils.FindNode(UIStore.transform, "Buy_Background").GetComponent<GUIEvent>().Inactive = canBuy;
+                bool buyInactive = !item.HaveProgressForBuy;
+                Utils.FindNode(UIStore.transform, "Buy_Background").GetComponent<GUIEvent>().Inactive = buyInactive;
             }
 
             if (item.Name == "Free Badges")
@@ -1452,7 +1452,7 @@ public class MainMenu : MonoBehaviour
         UIItemInfo.SetActive(true);
 
         _ItemInfoItem = _StoreItems[int.Parse(sender.transform.parent.parent.name)];
-        _ItemInfoPackItem = 0;
+        _ItemInfoPackIndex = 0;
         RefreshItemInfo();
     }
 
@@ -1482,11 +1482,11 @@ public class MainMenu : MonoBehaviour
             {
                 Utils.FindNode(UIItemInfo.transform, "PackInfo_Pack" + i).gameObject.SetActive(true);
 
-                string color = i == _ItemInfoPackItem ? "[FF0000]" : "[FFFFFF]";
+                string color = i == _ItemInfoPackIndex ? "[FF0000]" : "[FFFFFF]";
                 string caption = color + "- " + item.IncludeNames[i] + (item.IncludeCounts[i] > 1 ? " (" + item.IncludeCounts[i] + ")" : string.Empty);
                 Utils.FindNode(UIItemInfo.transform, "PackInfo_Pack" + i).GetComponent<UILabel>().text = caption;
 
-                if (i == _ItemInfoPackItem)
+                if (i == _ItemInfoPackIndex)
                 {
                     Item proto = Item.CloneItem(Item.GetPrototype(item.IncludeNames[i] != "Badges" ? item.IncludeNames[i] : "Badges Pack 1"));
                     SetItemDescription(proto, Utils.FindNode(UIItemInfo.transform, "Featured"), item.IncludeNames[i], item.IncludeCounts[i], true);
@@ -1508,7 +1508,7 @@ public class MainMenu : MonoBehaviour
 
     private void OnItemInfoPackInfo(GameObject sender)
     {
-        _ItemInfoPackItem = int.Parse(sender.name.Substring(sender.name.Length - 1));
+        _ItemInfoPackIndex = int.Parse(sender.name.Substring(sender.name.Length - 1));
         RefreshItemInfo();
     }
 
@@ -1792,21 +1792,19 @@ public class MainMenu : MonoBehaviour
 
                 case Item.UpgradeType.Defence:
                     {
-                        int defence = item.UpgradeValue;
-                        resultText += "Defence +" + defence;
+                        resultText += "Defence +" + item.UpgradeValue;
                         break;
                     }
 
                 case Item.UpgradeType.Critical:
                     {
-                        int critical = item.UpgradeValueEx;
-                        resultText += "Critical Chance +" + critical;
+                        resultText += "Critical Chance +" + item.UpgradeValueEx;
                         break;
                     }
 
                 case Item.UpgradeType.Health:
                     {
-                        resultText += "Health +" + (50 * item.Level);
+                        resultText += "Health +" + (Item.HealthUpgradeValue * item.Level);
                         break;
                     }
 
@@ -2085,7 +2083,7 @@ public class MainMenu : MonoBehaviour
     private void BuildQuests()
     {
         GameObject questPrototype = _QuestsGrid.GetChild(0).gameObject;
-        for (int i = 0; i < 11; i++)
+        for (int i = 0; i < GameStats.Quest.Count; i++)
         {
             GameObject quest = (GameObject)Instantiate(questPrototype);
             Utils.SetActiveRecursively(quest, true);
@@ -2101,7 +2099,7 @@ public class MainMenu : MonoBehaviour
 
     private void RefreshQuests()
     {
-        for (int i = 0; i < 11; i++)
+        for (int i = 0; i < GameStats.Quest.Count; i++)
         {
             Transform questNode = _QuestsGrid.Find(i.ToString());
             GameStats.Quest quest = GameStats.GetQuest(i);
@@ -2259,9 +2257,9 @@ public class MainMenu : MonoBehaviour
         Utils.EnableColliders(UIFloors.transform, false);
         UIPromoActions.SetActive(true);
 
-        UITexture text = Utils.FindNode(UIPromoActions.transform, "PromoActions_Texture").GetComponent<UITexture>();
-        text.mainTexture = (Texture)UnityEngine.Resources.Load("PromoActions/" + curAction.Type.ToString());
-        NGUITools.MakePixelPerfect(text.transform);
+        UITexture texture = Utils.FindNode(UIPromoActions.transform, "PromoActions_Texture").GetComponent<UITexture>();
+        texture.mainTexture = (Texture)UnityEngine.Resources.Load("PromoActions/" + curAction.Type.ToString());
+        NGUITools.MakePixelPerfect(texture.transform);
 
         if(UIFloors.activeInHierarchy)
         {
@@ -2382,25 +2380,25 @@ public class MainMenu : MonoBehaviour
         UIDisassemble.SetActive(true);
 
         Item item = _StoreItems[_SelectedItem];
-        int[] relativeIngots = new int[] { item.UpgradeCost[0], 0 };
-        int[] upgradeCountsByLevels = new int[3];
+        int[] disassembleCost = new int[] { item.UpgradeCost[0], 0 };
+        int[] ingotCounts = new int[3];
         for (int i = 0; i < item.Upgrades.Length; i++)
         {
             int ingotLevel = i <= 3 ? 1 : i <= 7 ? 2 : 3;
             int needIngots = _UpgradeCostIngots[i + (item.Rare ? 1 : (item.Epic ? 2 : 0)) * 11];
-            upgradeCountsByLevels[ingotLevel - 1] += needIngots;
+            ingotCounts[ingotLevel - 1] += needIngots;
         }
 
         for (int i = 0; i < 3; i++)
         {
-            Utils.FindNode(UIDisassemble.transform, "Ingot" + (i + 1)).gameObject.SetActive(upgradeCountsByLevels[i] > 0);
-            if (upgradeCountsByLevels[i] > 0)
+            Utils.FindNode(UIDisassemble.transform, "Ingot" + (i + 1)).gameObject.SetActive(ingotCounts[i] > 0);
+            if (ingotCounts[i] > 0)
             {
-                Utils.FindNode(UIDisassemble.transform, "Ingot" + (i + 1) + "_Text2").GetComponent<UILabel>().text = upgradeCountsByLevels[i] + "-30%";
+                Utils.FindNode(UIDisassemble.transform, "Ingot" + (i + 1) + "_Text2").GetComponent<UILabel>().text = ingotCounts[i] + "-30%";
             }
         }
 
-        Utils.FindNode(UIDisassemble.transform, "DisassembleCoins_Count").GetComponent<UILabel>().text = string.Empty + relativeIngots[0];
+        Utils.FindNode(UIDisassemble.transform, "DisassembleCoins_Count").GetComponent<UILabel>().text = string.Empty + disassembleCost[0];
         Utils.FindNode(UIDisassemble.transform, "DisassembleCoins_Background").GetComponent<GUIEvent>().Inactive = false;
 
         Utils.FindNode(UIDisassemble.transform, "Anim").gameObject.SetActive(false);

@@ -306,7 +306,7 @@ public static class GameData {
 			
 			Version = RealVersion;
 		}
-		if (RewardTaken.Count < 11) RewardTaken.AddRange(new bool[11 - RewardTaken.Count]);
+		if (RewardTaken.Count < GameStats.Quest.Count) RewardTaken.AddRange(new bool[GameStats.Quest.Count - RewardTaken.Count]);
 		
 		var func = new System.Func<string, string>(GetLocationProgress);
 		GameManager.GameLevel = func("Dungeon").Length + func("Mountain").Length + func("Forest").Length + 1;

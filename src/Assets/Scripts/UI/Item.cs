@@ -262,9 +262,8 @@ public class Item
     {
         get
         {
-            string _upgrades = Upgrades;
             int slots = 0;
-            foreach (UpgradeType c in _upgrades)
+            foreach (UpgradeType c in Upgrades)
             {
                 if (c == UpgradeType.Fire) slots++;
             }
@@ -277,9 +276,8 @@ public class Item
     {
         get
         {
-            string _upgrades = Upgrades;
             int slots = 0;
-            foreach (UpgradeType c in _upgrades)
+            foreach (UpgradeType c in Upgrades)
             {
                 if (c == UpgradeType.Ice) slots++;
             }
@@ -292,9 +290,8 @@ public class Item
     {
         get
         {
-            string _upgrades = Upgrades;
             int slots = 0;
-            foreach (UpgradeType c in _upgrades)
+            foreach (UpgradeType c in Upgrades)
             {
                 if (c == UpgradeType.Thunder) slots++;
             }
@@ -419,10 +416,10 @@ public class Item
 
     private static void SaveInventory()
     {
-        string[] savedGroups = new string[Inventory.Count];
-        for (int i = 0; i < Inventory.Count; i++) savedGroups[i] = Inventory[i].Save();
+        string[] savedItems = new string[Inventory.Count];
+        for (int i = 0; i < Inventory.Count; i++) savedItems[i] = Inventory[i].Save();
 
-        GameData.Inventory = new List<string>(savedGroups);
+        GameData.Inventory = new List<string>(savedItems);
     }
 
     public static Item GetPrototype(string itemName)

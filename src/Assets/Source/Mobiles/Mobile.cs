@@ -583,8 +583,7 @@ public class Mobile : MonoBehaviour
             _StunFrozen = true;
             _StunEffects.Add(transform.CreateEffect("Effects/Frozen"));
 
-            var skinnedMeshRenderer = _Model.GetComponentInChildren<SkinnedMeshRenderer>().gameObject;
-            skinnedMeshRenderer.SetMaterial(Resources.Load("Effects/Ice", typeof(Material)) as Material);
+            _Model.GetComponentInChildren<SkinnedMeshRenderer>().gameObject.SetMaterial(Resources.Load("Effects/Ice", typeof(Material)) as Material);
 
             foreach (var model in _CurWeapon.Models)
             {
@@ -614,8 +613,7 @@ public class Mobile : MonoBehaviour
         {
             _StunFrozen = false;
 
-            var skinnedMeshRenderer = _Model.GetComponentInChildren<SkinnedMeshRenderer>().gameObject;
-            skinnedMeshRenderer.SetMaterial(null);
+            _Model.GetComponentInChildren<SkinnedMeshRenderer>().gameObject.SetMaterial(null);
 
             foreach (var model in _CurWeapon.Models)
             {
