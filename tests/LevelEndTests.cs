@@ -2,8 +2,8 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static HostRun;
 
-// The level's GUI and its end (jobs 20 to 24), played through the host from a new start: menu -> Play -> Dungeon -> floor 1.
-// Job 24 plays from a save made in-process, so: the "Engine" collection.
+// The level's GUI and its end, played through the host from a new start: menu -> Play -> Dungeon -> floor 1.
+// Completing a level plays from a save made in-process, so: the "Engine" collection.
 [Collection("Engine")]
 public class LevelEndTests
 {

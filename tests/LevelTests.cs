@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static HostRun;
 
-// The level's jobs (13 to 19), played through the host from a new start: menu -> Play -> Dungeon -> floor 1.
+// The level's jobs, played through the host from a new start: menu -> Play -> Dungeon -> floor 1.
 public class LevelTests
 {
     // Up to the first spawn activator, then the base attack held.

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static HostRun;
 
-// The main menu's jobs (3 to 12), played through the host. Saved games are made in-process, so: the "Engine" collection.
+// The main menu's jobs, played through the host. Saved games are made in-process, so: the "Engine" collection.
 [Collection("Engine")]
 public class MenuTests
 {

@@ -1,6 +1,6 @@
 using Xunit;
 
-// Job 26: the menu's Multiplayer button starts a server here; the level's player and creatures then go through the network stand-in,
+// The menu's Multiplayer button starts a server here; the level's player and creatures then go through the network stand-in,
 // which logs each Network.Instantiate/Destroy, RPC and a view's first OnSerializeNetworkView.
 [Collection("Engine")]
 public class MultiplayerTests

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static HostRun;
 
-// Job 25: the tutorial from the first-start ask to its end, played through the host: the menu hints, the Tutorial level's
+// The tutorial from the first-start ask to its end, played through the host: the menu hints, the Tutorial level's
 // steps, the store hints and back to the locations.
 public class TutorialTests
 {
